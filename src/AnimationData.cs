@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityStandardAssets.ImageEffects;
+
+/// <summary>
+/// Holds a set of clips with a Randomizer; no logic here.
+/// </summary>
+internal class AnimationData {
+    public AnimationClip[] clips;
+    public Randomizer rnd;
+}
