@@ -125,6 +125,9 @@ public class Game : MonoBehaviour
         }
     }
     private List<AudioClip> listAudioClips;
+    public static AudioSource PlayAudio(GameObject obj, AudioClip clip)
+    {   return ObjBase.PlayAudio(obj, clip);
+    }
     /// <summary>
     /// Without queue, or when nothing is playing, this cuts off the queue and any pending retry and
     /// plays at once. With queue, the clip waits until the current clip ends.

@@ -585,7 +585,7 @@ public class GameAssemble : Game
 		  if (triggeringItem != null)
 		  {
 		    ObjectDrag drag = triggeringItem.GetComponent<ObjectDrag>();
-        Vector2 offset = (Vector2)drag.transform.localPosition - drag.getBasePosition();
+        Vector2 offset = (Vector2)drag.transform.localPosition - (Vector2)drag.getBasePosition();
         // A miss counts as a mistake only if the item was moved more than slotPrecision from its
         // base. Taps and small nudges are free, and nothing is counted after the game is finished
         // or when maxFailsCount is 0.

@@ -154,6 +154,15 @@ public class GameKateTales : Game
 		bgMovie.SetTrigger("show");
 	}
 
+	// iTween's "PlayMovie" callback from OnItemOk: the ok clip, then the round ends.
+	void PlayMovie(int n)
+	{
+		AudioClip clip = items[n].clipOk.audioClip;
+		Game.PlayAudio(gameObject, clip);
+		ieTask = IEMovieComplete(clip.length, n);
+		StartCoroutine(ieTask);
+	}
+
 	IEnumerator IEMovieComplete(float delay, int n)
 	{
 		yield return new WaitForSeconds(delay);

@@ -6,6 +6,8 @@ public class ObjectList_Item {
 	public string message;
 	public GameObject obj;
 	public float duration = -1f;
+	// A negative duration sets no timer: the item stays until a message switches.
+	public float GetDuration() { return duration < 0 ? float.PositiveInfinity : duration; }
 }
 
 /// <summary>

@@ -18,7 +18,7 @@ public class ROOT : MonoBehaviour
         Darkness.createDarkness(null);
 
         // A stored language wins, and the system language is used only while it is unknown.
-        if (ACCOUNT.language == LANGUAGE.UNKNOWN) {
+        if (ACCOUNT.language == Language.Unknown) {
             ACCOUNT.SetLanguage(LANGUAGE.getSystemLanguage());
         } else {
             ACCOUNT.SetLanguage(ACCOUNT.language);
