@@ -65,9 +65,7 @@ public class GameCatch : Game
     {
         get {
             // Launch delay falls linearly from launchDelayMax to launchDelayMin as catches grow,
-            // e.g. 3, 1, count 5 of 10 gives 2 seconds; count and maxCount are ints, so count /
-            // maxCount rounds down in integer division first and the result stays at
-            // launchDelayMax until count reaches maxCount.
+            // e.g. 3, 1, count 5 of 10 gives 2 seconds (the product is a float before the division).
             return launchDelayMax + (launchDelayMin - launchDelayMax) * count / maxCount;
         }
     }

@@ -42,10 +42,11 @@ public class ProgressBar : MonoBehaviour {
     }
 
     /// <summary>
-    /// Shows a still copy of a caught object on the bar at the current fill; the original may be
+    /// Moves the bar on by one and shows a still copy of a caught object there; the original may be
     /// destroyed right after (GameCatch).
     /// </summary>
     public void Add(GameObject obj) {
+        Set(value + 1);
         GameObject copy = Instantiate(obj);
         foreach (MonoBehaviour behaviour in copy.GetComponentsInChildren<MonoBehaviour>()) {
             behaviour.enabled = false;

@@ -231,13 +231,9 @@ public class TouchObject : ObjBase
 	
 	protected void playAudioClip( AudioClip clip ){
 		if( !mute ){
-			// An existing AudioSource clip is kept; clip is only assigned when the source is new
-			// or empty.
-			if( GetComponent< AudioSource >() == null || GetComponent< AudioSource >().clip == null ){
-				if( GetComponent< AudioSource >() == null )
-					this.gameObject.AddComponent< AudioSource > ();
-				GetComponent< AudioSource >().clip = clip;
-			}
+			if( GetComponent< AudioSource >() == null )
+				this.gameObject.AddComponent< AudioSource > ();
+			GetComponent< AudioSource >().clip = clip;
 			playAudio();
 		}
 	}

@@ -77,6 +77,10 @@ public class TouchObjectController : MonoBehaviour
 			// frames.
 			touchedPosList = new Vector2[ Input.touchCount ];
 			
+			// Carries pending taps from earlier frames into this frame's fresh list, once, before
+			// the phases of the fingers update it.
+			if( lastTapIDs != null ) tapIDs.Add( lastTapIDs.GetList() );
+			
 			// Runs past touchCount to reset stored positions of fingers that lifted, so they give
 			// no jump next time. Touches beyond 10 would index past lastTouchPos.
 			for( int i = 0; i < Mathf.Max( lastTouchPos.Length, Input.touchCount ); i ++ ){
@@ -91,10 +95,6 @@ public class TouchObjectController : MonoBehaviour
 					if( id_curr != 0 ) addIDs( touchIDs, id_curr );
 						
 					touchedPosList[ i ] = Camera.main.ScreenToWorldPoint( touch.position );
-					
-					// Carries pending taps from earlier frames into this frame's fresh list before
-					// the phase updates it.
-					if( lastTapIDs != null ) tapIDs.Add( lastTapIDs.GetList() );
 					
 					switch( touch.phase ){
 					case TouchPhase.Began:

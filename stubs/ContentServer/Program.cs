@@ -51,7 +51,11 @@ namespace Stubs.Content
             string file = FileFor(context.Request.Url);
             if (file == null || !File.Exists(file))
             {
+                // Answers as a web server does: a 404 status with a "Not Found" body (the game looks for it).
+                byte[] body = System.Text.Encoding.ASCII.GetBytes("404 Not Found");
                 response.StatusCode = 404;
+                response.ContentLength64 = body.Length;
+                response.OutputStream.Write(body, 0, body.Length);
                 response.Close();
                 return;
             }
