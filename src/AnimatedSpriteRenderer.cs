@@ -69,8 +69,8 @@ public class AnimatedSpriteRenderer : MonoBehaviour {
 
     public void Stop()
     {
-        // A zero direction makes the next step repeat the current frame, so the loop keeps running
-        // but no longer advances.
+        // A zero direction ends the loop at its next step, holding the current frame; Play starts
+        // it again.
         this.dir = 0;
     }
 
@@ -100,7 +100,7 @@ public class AnimatedSpriteRenderer : MonoBehaviour {
         nextCoroutine = null;
         AddN();
         // Each step schedules the next, so calling Play again starts a second parallel chain.
-        Play();
+        if (dir != 0) Play();
     }
 
 }

@@ -56,6 +56,7 @@ public class AudioLoader:MonoBehaviour{
 			loadedClip = url.GetAudioClip(true, true, type);
 		}
 
+        ieLoad = null;
         // Callback always fires, with null on failure.
         if (onComplete != null) onComplete(loadedClip);
     }

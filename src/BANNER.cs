@@ -296,6 +296,8 @@ public class BANNER : ObjBase {
             if (providerUnityAds.hasRewardedVideo()) {
                 providerUnityAds.showRewardedVideo(onComplete);
                 lastInterstitialTime = lastVideoTime = Time.time;
+            } else if (onComplete != null) {
+                onComplete(-1);
             }
         } else if (providerInterstitial != null) {
             providerInterstitial.showRewardedVideo(onComplete);

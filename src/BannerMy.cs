@@ -123,7 +123,7 @@ public class BannerMy : BANNER {
         if (state == null || ads == null) {
             return System.DateTime.UtcNow;
         } else {
-            int dayDelay = 24 * 60 * 60;
+            int dayDelay = 24 * 60; // in minutes
             int delayMins = state.clicked ? dayDelay : ads.delay_mins;
             return DateTime.FromFileTimeUtc(state.date).AddMinutes(delayMins);
         }
@@ -136,7 +136,7 @@ public class BannerMy : BANNER {
         RecordAdsData res = null;
         double min = Double.MaxValue;
         foreach (RecordAdsData buf in recordAds.ads) {
-            if (buf.GetLanguage() == ACCOUNT.language || buf.GetLanguage() == Language.Unknown || buf.app_ids == null || buf.app_ids.Count < 1 || buf.app_ids.Contains("studio.rendanor.snowman")) {
+            if ((buf.GetLanguage() == ACCOUNT.language || buf.GetLanguage() == Language.Unknown) && (buf.app_ids == null || buf.app_ids.Count < 1 || buf.app_ids.Contains("studio.rendanor.snowman"))) {
                 RecordAdsState state = GetState(buf.ads_id);
                 if (state == null) {
                     return buf;

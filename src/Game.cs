@@ -169,6 +169,8 @@ public class Game : MonoBehaviour
             AudioClip clip=listAudioClips[0];
             listAudioClips.RemoveAt(0);
             ObjBase.PlayAudio(gameObject, clip);
+            if(listAudioClips.Count>0)
+                CheckPlayAudio();
         }
     }
     //***** [queued sounds]
@@ -664,8 +666,7 @@ public class Game : MonoBehaviour
     
     protected void GameWin(int stars, float time, string strRes)
     {   
-        // finished guards against a second win; the win message path sets finished itself before
-        // calling here.
+        // finished guards against a second win.
         if(!finished) {
             started=false;
             finished=true;
@@ -969,7 +970,6 @@ public class Game : MonoBehaviour
                 }
             default:
                 {   if(message==messageToWin && !finished) {
-                        finished=true;
                         GameWin();
                     }
                     break;

@@ -24,7 +24,7 @@ public class GameKateTales : Game
 	public Animator buttonsContainer;
 	public Animator bgMovie;
 	
-	int curr_item_index;
+	int curr_item_index = -1;
 	protected override void Init()
 	{
 		foreach (GameKateTales_Item item in items)

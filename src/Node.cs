@@ -217,9 +217,7 @@ public class Node  {
         Node[] resultNode = null;
         if (enterNode.nodes != null)
             foreach (Node childNode in enterNode.nodes) {
-                // This overload passes precision 0, so below the first node points are compared
-                // exactly.
-                var newArray = findNodes(childNode, point, passedNodes);
+                var newArray = findNodes(childNode, point, passedNodes, precision);
                 if (newArray != null) {
                     if (resultNode != null) {
                         var array = resultNode;

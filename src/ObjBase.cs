@@ -367,9 +367,8 @@ public class ObjBase : MonoBehaviour {
 		s = invertString (s);
 		for (int i = 0; i < s.Length; i++)
 		{
-			// Adds a space before every third reversed character; the one at index 0 ends up
-			// trailing after the final reversal.
-			if (i - Mathf.FloorToInt(i / 3)*3 == 0)
+			// Adds a space before every third reversed character after the first.
+			if (i > 0 && i - Mathf.FloorToInt(i / 3)*3 == 0)
 			{
 				outs += " ";
 			}

@@ -76,7 +76,7 @@ public class ObjectExplosionChilds : ObjectExplosion {
 		if(pieceKilledCount >= pieces.Count) toKill = true;
 	}
 	
-	protected virtual void onExplodeComplete() {
+	protected override void onExplodeComplete() {
 		if(!killOnExplode) {
 			// Without deletion, the pieces go back to where they began so the object can explode
 			// again.

@@ -246,6 +246,7 @@ public class OtherApps : XMLStoreClass
 	void SaveTexture(string fileName, Texture tex)
 	{
 		byte[] bytes = (tex as Texture2D).EncodeToPNG();
+		Directory.CreateDirectory(Path.GetDirectoryName(fileName));
 		System.IO.File.WriteAllBytes(fileName, bytes);
 	}
 

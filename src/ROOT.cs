@@ -49,6 +49,7 @@ public class ROOT : MonoBehaviour
 
         if (message.Contains("http://") || message.Contains("https://")) {
             goToURL (message);
+            return;
         }
 
         if (message.Contains ("MESSAGE_OPEN_GAME")) {

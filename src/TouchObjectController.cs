@@ -62,6 +62,11 @@ public class TouchObjectController : MonoBehaviour
 	
 	private Vector2[] lastTouchPos = new Vector2[ 10 ];
 	
+	// No finger has a stored position yet, so a touch in the first frame gives no jump.
+	void Awake(){
+		clearLastTouchPos();
+	}
+	
 	private void clearLastTouchPos(){
 		for( int i = 0; i < lastTouchPos.Length; i ++ )
 			lastTouchPos[ i ] = TouchObject.NULL_VECTOR2;
@@ -81,8 +86,8 @@ public class TouchObjectController : MonoBehaviour
 			// the phases of the fingers update it.
 			if( lastTapIDs != null ) tapIDs.Add( lastTapIDs.GetList() );
 			
-			// Runs past touchCount to reset stored positions of fingers that lifted, so they give
-			// no jump next time. Touches beyond 10 would index past lastTouchPos.
+			// Positions are kept per finger id and dropped when the finger ends, so a finger gives no
+			// jump when another lifts or when it comes back. Ids beyond 9 would index past lastTouchPos.
 			for( int i = 0; i < Mathf.Max( lastTouchPos.Length, Input.touchCount ); i ++ ){
 				if( i < Input.touchCount ){
 					Touch touch = Input.touches[ i ];
@@ -114,16 +119,14 @@ public class TouchObjectController : MonoBehaviour
 					
 					
 					Vector2 slideCurr = Vector2.zero;
-					if( lastTouchPos[ i ] != TouchObject.NULL_VECTOR2 ){
-						slideCurr = touch.position - lastTouchPos[ i ];
+					if( lastTouchPos[ touch.fingerId ] != TouchObject.NULL_VECTOR2 ){
+						slideCurr = touch.position - lastTouchPos[ touch.fingerId ];
 					}
-					lastTouchPos[ i ] = touch.position;
+					lastTouchPos[ touch.fingerId ] = ( touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled ) ? TouchObject.NULL_VECTOR2 : touch.position;
 					
 					// Keeps only the biggest finger move, not their sum.
 					if( slideCurr.magnitude > slide.magnitude ) slide = slideCurr;
 					
-				}else{
-					if( i < lastTouchPos.Length ) lastTouchPos[ i ] = TouchObject.NULL_VECTOR2;
 				}
 			}
 		} else {

@@ -118,6 +118,7 @@ namespace UnityEngine
 
         public WWW(string url)
         {
+            if (url == null) throw new ArgumentNullException("url"); // as Unity: no request without an address
             requestUrl = url;
             WebFetch.Start(url, r => result = r);
         }
@@ -144,17 +145,17 @@ namespace UnityEngine
         /// <summary>The data as UTF-8 text; "" until done and on error.</summary>
         public string text { get { return WebFetch.Text(bytes); } }
 
-        /// <summary>A texture of the PNG/JPEG data; an 8x8 placeholder when the data is no image; null until done and on error.</summary>
+        /// <summary>A texture of the PNG/JPEG data; an 8x8 placeholder when the data is no image (an error gives none); null until done.</summary>
         public Texture2D texture
         {
             get
             {
                 WebResult r = result;
-                if (r == null || r.error != null) return null;
+                if (r == null) return null;
                 if (tex == null)
                 {
                     tex = new Texture2D(8, 8);
-                    tex.LoadImage(r.bytes);
+                    tex.LoadImage(r.bytes ?? new byte[0]);
                 }
                 return tex;
             }
