@@ -52,15 +52,16 @@ public static class TestEnv
         Stubs.Store.StoreService.Reset();
         Stubs.Analytics.AnalyticsService.Reset();
         UTNotifications.Manager.Reset();
-        Environment.SetEnvironmentVariable("http_proxy", null);
         DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(DataPath);
         EngineHost.PersistentDataPath = DataPath;
+        Serve(); // no request leaves this machine: what the test puts on the server is all there is
     }
 
     // Starts the content-server stand-in over a fresh folder and points http_proxy at it; gives the folder.
     public static string Serve()
     {
+        StopServer();
         var l = new TcpListener(IPAddress.Loopback, 0);
         l.Start();
         int port = ((IPEndPoint)l.LocalEndpoint).Port;
