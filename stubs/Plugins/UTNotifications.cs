@@ -1,4 +1,4 @@
-// Stand-in for the UTNotifications asset (UTNotifications.Manager): keeps scheduled local notifications and the badge for the host to read.
+// Stand-in for the UTNotifications asset (UTNotifications.Manager): keeps scheduled local notifications for the host to read.
 using System.Collections.Generic;
 
 namespace UTNotifications
@@ -34,9 +34,6 @@ namespace UTNotifications
         /// <summary>Notifications scheduled and not cancelled, in order.</summary>
         public List<ScheduledNotification> Scheduled { get; } = new List<ScheduledNotification>();
 
-        /// <summary>The badge last set by SetBadge.</summary>
-        public int Badge { get; protected set; }
-
         public bool Initialized { get; protected set; }
 
         public abstract bool Initialize(bool willHandleReceivedNotifications);
@@ -59,7 +56,7 @@ namespace UTNotifications
 
             public override void CancelAllNotifications() { Scheduled.Clear(); }
 
-            public override void SetBadge(int bandgeNumber) { Badge = bandgeNumber; }
+            public override void SetBadge(int bandgeNumber) { }
         }
     }
 }

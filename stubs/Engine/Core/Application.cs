@@ -9,19 +9,17 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17
+        Android = 11, LinuxPlayer = 13
     }
 
     public enum SystemLanguage
     {
-        Belarusian, Chinese, English, French, German, Italian, Japanese, Korean, Portuguese, Russian,
-        Spanish, Ukrainian, Unknown
+        English, Russian
     }
 
     public enum ScreenOrientation
     {
-        Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, Landscape = 3, LandscapeRight = 4, AutoRotation = 5
+        Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, Landscape = 3, LandscapeRight = 4
     }
 
     public sealed class SleepTimeout
@@ -90,8 +88,6 @@ namespace UnityEngine
     {
         byte[] data;
 
-        public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
-
         internal TextAsset(byte[] bytes) { data = bytes; }
 
         public string text
@@ -102,8 +98,6 @@ namespace UnityEngine
                 return Encoding.UTF8.GetString(data, skip, data.Length - skip);
             }
         }
-
-        public byte[] bytes { get { return data; } }
     }
 
     public static class Resources
@@ -131,8 +125,6 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public static T Load<T>(string path) where T : Object { return Load(path) as T; }
 
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { done = true }; }
 

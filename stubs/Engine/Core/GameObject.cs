@@ -13,8 +13,6 @@ namespace UnityEngine
         internal bool keepOnLoad; // DontDestroyOnLoad
         string tagValue = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, new Transform()) { }
 
         internal GameObject(string name, Transform transform)

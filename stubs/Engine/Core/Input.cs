@@ -20,7 +20,7 @@ namespace UnityEngine
         RightArrow = 275, LeftArrow = 276, Home = 278, Menu = 319
     }
 
-    public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
+    public enum DeviceOrientation { Unknown, Portrait, LandscapeLeft }
 
     public enum LocationServiceStatus { Stopped, Initializing, Running, Failed }
 

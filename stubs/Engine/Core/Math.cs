@@ -23,14 +23,6 @@ namespace UnityEngine
             if (m > 1e-5f) { x /= m; y /= m; } else { x = 0; y = 0; }
         }
 
-        public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
-
-        public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
-        {
-            t = Math.Clamp(t, 0f, 1f);
-            return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-        }
-
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
         public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
@@ -90,8 +82,6 @@ namespace UnityEngine
             if (sq < float.Epsilon) return zero;
             return onNormal * (Dot(vector, onNormal) / sq);
         }
-
-        public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
 
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
         {
@@ -257,23 +247,6 @@ namespace UnityEngine
             get { Matrix4x4 m = new Matrix4x4(); m.m00 = m.m11 = m.m22 = m.m33 = 1; return m; }
         }
 
-        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
-        {
-            q = Quaternion.Normalized(q);
-            Matrix4x4 m = new Matrix4x4();
-            m.m00 = (1 - 2 * (q.y * q.y + q.z * q.z)) * s.x;
-            m.m10 = 2 * (q.x * q.y + q.w * q.z) * s.x;
-            m.m20 = 2 * (q.x * q.z - q.w * q.y) * s.x;
-            m.m01 = 2 * (q.x * q.y - q.w * q.z) * s.y;
-            m.m11 = (1 - 2 * (q.x * q.x + q.z * q.z)) * s.y;
-            m.m21 = 2 * (q.y * q.z + q.w * q.x) * s.y;
-            m.m02 = 2 * (q.x * q.z + q.w * q.y) * s.z;
-            m.m12 = 2 * (q.y * q.z - q.w * q.x) * s.z;
-            m.m22 = (1 - 2 * (q.x * q.x + q.y * q.y)) * s.z;
-            m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z; m.m33 = 1;
-            return m;
-        }
-
         public Vector3 MultiplyPoint(Vector3 p)
         {
             float x = m00 * p.x + m01 * p.y + m02 * p.z + m03;
@@ -282,35 +255,6 @@ namespace UnityEngine
             float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
             if (w != 0 && w != 1) { x /= w; y /= w; z /= w; }
             return new Vector3(x, y, z);
-        }
-
-        public Vector3 MultiplyVector(Vector3 v)
-        {
-            return new Vector3(m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
-        }
-
-        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
-        {
-            float[] x = a.ToArray(), y = b.ToArray(), r = new float[16];
-            for (int i = 0; i < 4; i++)
-                for (int j = 0; j < 4; j++)
-                    for (int k = 0; k < 4; k++)
-                        r[i * 4 + j] += x[i * 4 + k] * y[k * 4 + j];
-            return FromArray(r);
-        }
-
-        float[] ToArray()
-        {
-            return new[] { m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33 };
-        }
-
-        static Matrix4x4 FromArray(float[] r)
-        {
-            return new Matrix4x4
-            {
-                m00 = r[0], m01 = r[1], m02 = r[2], m03 = r[3], m10 = r[4], m11 = r[5], m12 = r[6], m13 = r[7],
-                m20 = r[8], m21 = r[9], m22 = r[10], m23 = r[11], m30 = r[12], m31 = r[13], m32 = r[14], m33 = r[15]
-            };
         }
     }
 
@@ -358,9 +302,7 @@ namespace UnityEngine
         public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; a = 1; }
 
         public static Color white { get { return new Color(1, 1, 1, 1); } }
-        public static Color black { get { return new Color(0, 0, 0, 1); } }
         public static Color red { get { return new Color(1, 0, 0, 1); } }
-        public static Color clear { get { return new Color(0, 0, 0, 0); } }
     }
 
     public static class Random

@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1 }
 
     public sealed class Camera : Behaviour
     {
@@ -69,15 +69,13 @@ namespace UnityEngine
 
         public Ray(Vector3 origin, Vector3 direction) { o = origin; d = direction.normalized; }
 
-        public Vector3 origin { get { return o; } set { o = value; } }
-        public Vector3 direction { get { return d; } set { d = value.normalized; } }
+        public Vector3 origin { get { return o; } }
+        public Vector3 direction { get { return d; } }
     }
 
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
     }
 
     public static class Physics
@@ -100,7 +98,7 @@ namespace UnityEngine
                     if (t >= 0 && t < best)
                     {
                         best = t;
-                        hitInfo = new RaycastHit { collider = col, point = ray.origin + ray.direction * t, distance = t };
+                        hitInfo = new RaycastHit { collider = col };
                     }
                 }
             }
@@ -173,11 +171,9 @@ namespace UnityEngine
         internal Collision(Collider other) { collider = other; }
 
         public Collider collider { get; }
-        public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
     }
 
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+    public enum ForceMode { Force = 0, Impulse = 1, Acceleration = 5 }
 
     public class Rigidbody : Component
     {
@@ -202,13 +198,11 @@ namespace UnityEngine
                 case ForceMode.Force: accel += force / mass; break;
                 case ForceMode.Acceleration: accel += force; break;
                 case ForceMode.Impulse: dv += force / mass; break;
-                case ForceMode.VelocityChange: dv += force; break;
             }
         }
 
         public void Sleep() { sleeping = true; v = Vector3.zero; accel = Vector3.zero; dv = Vector3.zero; }
         public void WakeUp() { sleeping = false; }
-        public bool IsSleeping() { return sleeping; }
 
         // One physics step: gravity and the forces of this frame, then the position moves with the velocity.
         internal void Step(float dt)

@@ -32,8 +32,6 @@ namespace UnityEngine.SceneManagement
         // Done when the scene has loaded at the end of the frame.
         public static AsyncOperation LoadSceneAsync(string sceneName) { return Request(sceneName, LoadSceneMode.Single); }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Request(sceneName, mode); }
-
         static AsyncOperation Request(string name, LoadSceneMode mode)
         {
             AsyncOperation op = new AsyncOperation();

@@ -102,8 +102,6 @@ namespace UnityEngine
             return m;
         }
 
-        internal static bool HasCallback(MonoBehaviour mb, string name) { return Callback(mb.GetType(), name) != null; }
-
         internal static void Invoke(MonoBehaviour mb, string name, params object[] args)
         {
             MethodInfo m = Callback(mb.GetType(), name);

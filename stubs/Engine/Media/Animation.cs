@@ -8,8 +8,6 @@ namespace UnityEngine
     {
         internal float clipLength;
 
-        public AnimationClip() { }
-
         public float length { get { return clipLength; } }
     }
 

@@ -4,9 +4,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+    public enum AudioRolloffMode { Logarithmic, Linear }
 
-    public enum AudioType { UNKNOWN, MPEG, OGGVORBIS, WAV }
+    public enum AudioType { OGGVORBIS, WAV }
 
     public sealed class AudioClip : Object
     {

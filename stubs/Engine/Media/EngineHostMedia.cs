@@ -39,9 +39,6 @@ namespace UnityEngine
             return sprite;
         }
 
-        /// <summary>WWW and UnityWebRequest requests still running on their background threads.</summary>
-        public static int RequestsInFlight { get { return WebFetch.InFlight; } }
-
         /// <summary>Blocks (real time) until every WWW/UnityWebRequest request started so far has finished, so the
         /// next frame sees them done; false when maxSeconds pass first. Game time does not advance meanwhile.</summary>
         public static bool WaitForRequests(float maxSeconds = 10f)

@@ -5,7 +5,7 @@ using System.IO.Compression;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { ARGB32 = 5 }
 
     public class Texture : Object
     {
@@ -15,7 +15,6 @@ namespace UnityEngine
         protected Texture() { }
 
         public int width { get { return w; } }
-        public int height { get { return h; } }
     }
 
     /// <summary>Keeps the bytes it was loaded from and the size from a PNG/JPEG header; no pixels.</summary>
@@ -188,11 +187,6 @@ namespace UnityEngine
                 }
                 return m_Material;
             }
-            set
-            {
-                m_Material = value;
-                ownsMaterial = true;
-            }
         }
     }
 
@@ -205,8 +199,6 @@ namespace UnityEngine
 
     public sealed class Mesh : Object
     {
-        public Mesh() { }
-
         public void Clear() { }
     }
 
@@ -229,21 +221,11 @@ namespace UnityEngine
                 }
                 return m_Mesh;
             }
-            set
-            {
-                m_Mesh = value;
-                ownsMesh = true;
-            }
         }
 
         public Mesh sharedMesh
         {
             get { return m_Mesh; }
-            set
-            {
-                m_Mesh = value;
-                ownsMesh = false;
-            }
         }
     }
 

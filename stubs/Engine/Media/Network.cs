@@ -33,11 +33,6 @@ namespace UnityEngine
             }
         }
 
-        internal static int InFlight
-        {
-            get { lock (running) return running.FindAll(t => !t.IsCompleted).Count; }
-        }
-
         internal static bool WaitAll(float maxSeconds)
         {
             Task[] tasks;
@@ -122,8 +117,6 @@ namespace UnityEngine
             requestUrl = url;
             WebFetch.Start(url, r => result = r);
         }
-
-        public string url { get { return requestUrl; } }
 
         public bool isDone { get { return result != null; } }
 
@@ -216,8 +209,6 @@ namespace UnityEngine.Networking
         {
             return new UnityWebRequest(uri);
         }
-
-        public string url { get { return requestUrl; } }
 
         public DownloadHandler downloadHandler { get { return handler; } }
 

@@ -89,10 +89,8 @@ namespace UnityEngine.UI
     public class RawImage : MonoBehaviour
     {
         Texture m_Texture;
-        Color m_Color = new Color(1f, 1f, 1f, 1f);
 
         public Texture texture { get { return m_Texture; } set { m_Texture = value; } }
-        public Color color { get { return m_Color; } set { m_Color = value; } }
     }
 
     /// <summary>A click (OnPointerClick, e.g. sent by the host) invokes onClick when the button is active, enabled and interactable.</summary>

@@ -106,9 +106,9 @@ namespace UnityEngine.Video
 
 namespace UnityEngine
 {
-    public enum FullScreenMovieControlMode { Full, Minimal, CancelOnInput, Hidden }
+    public enum FullScreenMovieControlMode { Hidden }
 
-    public enum FullScreenMovieScalingMode { None, AspectFit, AspectFill, Fill }
+    public enum FullScreenMovieScalingMode { AspectFill }
 
     public static class Handheld
     {
