@@ -1,6 +1,7 @@
 // Lays out what the game's scenes and prefabs hold (scenes are not written; the tests build them), through
 // the engine stand-in: a main camera, the menus as Resources prefabs, the HUD of a level.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -109,6 +110,25 @@ public static class Layout
             game.interfaceGame = Interface(go.transform);
             if (setup != null) setup(game);
         });
+    }
+
+    // The full version, bought and confirmed by the store stand-in (the test's own call): every level opens.
+    public static void OwnFull()
+    {
+        Stubs.Store.StoreService.SetOwned("studio.rendanor.snowman.full", true);
+        IAP.RestorePurchase("studio.rendanor.snowman.full", null);
+    }
+
+    // Opens the level through ROOT and accepts its task; gives the running game.
+    public static T Open<T>(string id) where T : Game
+    {
+        ROOT.initROOT();
+        ROOT.OpenGame(id);
+        Xunit.Assert.True(Until(() => Menu.GetActiveMenues().OfType<MenuGameTask>().Any()));
+        Menu.GetActiveMenues().OfType<MenuGameTask>().First().OnAccept();
+        var game = (T)Game.GetCurrGame();
+        Xunit.Assert.True(game.IsStarted());
+        return game;
     }
 
     // Frames until cond holds (false after maxSeconds of game time).

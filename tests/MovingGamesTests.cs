@@ -10,15 +10,6 @@ using Xunit;
 
 public class MovingGamesTests : GameTest
 {
-    const string FULL = "studio.rendanor.snowman.full";
-
-    // The full version, bought and confirmed by the store: every level opens.
-    static void Own()
-    {
-        Stubs.Store.StoreService.SetOwned(FULL, true);
-        IAP.RestorePurchase(FULL, null);
-    }
-
     static GameObject Child(Component parent, string name, float x = 0, float y = 0)
     {
         var go = new GameObject(name);
@@ -28,20 +19,6 @@ public class MovingGamesTests : GameTest
     }
 
     static GameObject Child(GameObject parent, string name, float x = 0, float y = 0) { return Child(parent.transform, name, x, y); }
-
-    // Opens the level through ROOT and accepts its task; gives the running game.
-    static T Open<T>(string id) where T : Game
-    {
-        ROOT.initROOT();
-        ROOT.OpenGame(id);
-        Assert.True(Layout.Until(() => Menu.HasOpenMenu()));
-        var task = Menu.GetActiveMenues()[0] as MenuGameTask;
-        Assert.NotNull(task);
-        task.OnAccept();
-        var game = (T)Game.GetCurrGame();
-        Assert.True(game.IsStarted());
-        return game;
-    }
 
     // ---- catch
 
@@ -63,7 +40,7 @@ public class MovingGamesTests : GameTest
             caught = Layout.Bar(g.transform, "caught");
             g.progresses = new List<ProgressBar> { caught };
         });
-        Own();
+        Layout.OwnFull();
     }
 
     // The player keeps the catcher under the flying snowball.
@@ -80,7 +57,7 @@ public class MovingGamesTests : GameTest
     public void CatchWinsAfterMaxCountCatches()
     {
         CatchLevel(3, 200);
-        var game = Open<GameCatch>("14");
+        var game = Layout.Open<GameCatch>("14");
         Assert.True(Layout.Until(() => Chase(game), 30));
         Assert.Equal(3, Launches);
         Assert.Equal(3f, caught.value);
@@ -93,7 +70,7 @@ public class MovingGamesTests : GameTest
     public void CatchCountsLostSnowballsAsFailsAndThrowsAgain()
     {
         CatchLevel(1, 500);
-        var game = Open<GameCatch>("14");
+        var game = Layout.Open<GameCatch>("14");
         var fails = game.interfaceGame.progressFails;
         Assert.True(Layout.Until(() => fails.value == 3f, 30));
         Assert.False(game.Finished());
@@ -107,7 +84,7 @@ public class MovingGamesTests : GameTest
     public void CatchLaunchDelayShrinksWithTheCount()
     {
         CatchLevel(4, 200);
-        var game = Open<GameCatch>("14");
+        var game = Layout.Open<GameCatch>("14");
         float start = Time.time;
         Assert.True(Layout.Until(() => Launches == 1));
         Assert.InRange(Time.time - start, 2.95f, 3.05f);
@@ -146,7 +123,7 @@ public class MovingGamesTests : GameTest
             g.bonusAudio = Layout.Clip("bubble");
             g.target = target = Child(g, "compass", 0, -2000);
         });
-        Own();
+        Layout.OwnFull();
     }
 
     [Fact]
@@ -154,7 +131,7 @@ public class MovingGamesTests : GameTest
     {
         DiveLevel(false);
         Physics.gravity = new Vector3(0, -300, 0);
-        var game = Open<GameDive>("11");
+        var game = Layout.Open<GameDive>("11");
         EngineHost.PressKey(KeyCode.LeftArrow);
         EngineHost.Run(2 / 30f);
         Assert.True(game.diver.velocity.x < 0 && diverGo.transform.localScale.x < 0);
@@ -174,7 +151,7 @@ public class MovingGamesTests : GameTest
     {
         DiveLevel(true);
         Physics.gravity = Vector3.zero;
-        var game = Open<GameDive>("11");
+        var game = Layout.Open<GameDive>("11");
         EngineHost.Step();
         var bubbles = game.GetComponentsInChildren<ObjectMoveTo>().Select(b => b.gameObject).ToList();
         Assert.Equal(3, bubbles.Count);
@@ -216,14 +193,14 @@ public class MovingGamesTests : GameTest
             g.maxDistance = 600;
             g.progress = Layout.Bar(g.transform, "distance");
         });
-        Own();
+        Layout.OwnFull();
     }
 
     [Fact]
     public void FreeFlyReachesMaxDistance()
     {
         FlyLevel(200, new Vector2(1, 0), new Vector2(1, 0));
-        var game = Open<GameFreeFly>("12");
+        var game = Layout.Open<GameFreeFly>("12");
         game.OnUp();
         EngineHost.Step();
         Assert.Equal(50f, game.flyer.velocity.y, 2);
@@ -244,7 +221,7 @@ public class MovingGamesTests : GameTest
     public void FreeFlyImpulsesKeepTheFlyerBetweenYMinAndYMax(float y, float dirY, int sign)
     {
         FlyLevel(y, new Vector2(1, dirY), new Vector2(1, dirY));
-        var game = Open<GameFreeFly>("12");
+        var game = Layout.Open<GameFreeFly>("12");
         EngineHost.Run(2 / 30f);
         Assert.True(game.flyer.velocity.x > 0);
         Assert.Equal(sign, System.Math.Sign(game.flyer.velocity.y));
@@ -254,7 +231,7 @@ public class MovingGamesTests : GameTest
     public void FreeFlyPastTheRopeLengthPushesOnlySidewaysAndWaits()
     {
         FlyLevel(200, new Vector2(1, 1), new Vector2(1, 1), new Vector3(0, -400, 0));
-        var game = Open<GameFreeFly>("12");
+        var game = Layout.Open<GameFreeFly>("12");
         EngineHost.Run(2 / 30f);
         Vector3 v = game.flyer.velocity;
         Assert.True(v.x > 0);
@@ -318,7 +295,7 @@ public class MovingGamesTests : GameTest
     {
         RollLevel();
         Physics.gravity = new Vector3(0, -100, 0);
-        var game = Open<GameRollDown>("5");
+        var game = Layout.Open<GameRollDown>("5");
         Assert.True(Layout.Until(() => GameObject.FindGameObjectsWithTag("OBSTACLE").Any(o => o.transform.childCount > 0), 3));
         var stone = GameObject.FindGameObjectsWithTag("OBSTACLE").First(o => o.transform.childCount > 0);
         var hint = stone.transform.GetChild(0).gameObject;

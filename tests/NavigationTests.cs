@@ -39,8 +39,7 @@ public class NavigationTests : GameTest
         Assert.Equal("scene-2", Opened("MESSAGE_OPEN_GAME:2"));
         Assert.Equal("purchase", Opened("MESSAGE_OPEN_GAME:3"));
 
-        StoreService.SetOwned("studio.rendanor.snowman.full", true);
-        IAP.RestorePurchase("studio.rendanor.snowman.full", null);
+        Layout.OwnFull();
         Assert.Equal("scene-3", Opened("MESSAGE_OPEN_GAME:3"));
     }
 

@@ -31,14 +31,9 @@ public class TapGamesTests : GameTest
     {
         Layout.Menus();
         ROOT.initROOT();
-        Stubs.Store.StoreService.SetOwned("studio.rendanor.snowman.full", true);
-        IAP.RestorePurchase("studio.rendanor.snowman.full", null);
+        Layout.OwnFull();
         Assert.True(Layout.Until(ACCOUNT.IsFull, 2));
-        ROOT.OpenGame(id);
-        Assert.True(Layout.Until(() => Menu.GetActiveMenues().OfType<MenuGameTask>().Any()));
-        Menu.GetActiveMenues().OfType<MenuGameTask>().First().OnAccept();
-        var game = (T)Game.GetCurrGame();
-        Assert.True(Layout.Until(() => game.IsStarted()));
+        var game = Layout.Open<T>(id);
         EngineHost.Step();
         return game;
     }
