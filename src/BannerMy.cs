@@ -196,9 +196,9 @@ public class BannerMy : BANNER {
         if (state == null) {
             state = new RecordAdsState() { ads_id = adsNext.ads_id };
         }
+        FlurryReport(state, clicked);
         state.date = DateTime.UtcNow.ToFileTime();
         state.clicked = clicked;
-        FlurryReport(state, clicked);
         AddState(state);
         SaveStates();
         if (onShowComplete != null) {

@@ -157,9 +157,12 @@ public class GameFoodNofood : Game
     private void OnItemTap(int id)
     {
         Debug.Log("cell tapped: id=" + id);
-        // The tapped cell is emptied whether the tap was correct or wrong.
-        ClearCell(GetCell(id));
-        if (correct_ids != null && correct_ids.Contains(id))
+        // The tapped cell is emptied whether the tap was correct or wrong, and takes no more taps
+        // until the next round.
+        var tapped = GetCell(id);
+        ClearCell(tapped);
+        if (tapped != null) tapped.GetComponent<Collider>().enabled = false;
+        if (correct_ids != null && correct_ids.Remove(id))
         {
             Debug.Log("--- correct ---");
 

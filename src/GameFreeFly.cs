@@ -75,10 +75,11 @@ public class GameFreeFly : Game
             {
                 var rate = Mathf.Abs(currSignificance - lastSignificance);
                 // If the impulse size changes by more than maxRate relative to the larger of the
-                // two, it is cut to rate times maxRate, e.g. 100 then 200 with 0.25 gives 25.
+                // two, it moves from the last size by maxRate of the larger, e.g. 100 then 200 with
+                // 0.25 gives 150.
                 if(rate / Mathf.Max(currSignificance, lastSignificance) > maxRate)
                 {
-                    currImpulse = currImpulse.normalized * rate * maxRate;
+                    currImpulse = currImpulse.normalized * (lastSignificance + Mathf.Sign(currSignificance - lastSignificance) * Mathf.Max(currSignificance, lastSignificance) * maxRate);
                 }
             }
 

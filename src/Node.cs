@@ -412,6 +412,8 @@ public class Node  {
                     return null;
 
                 result.AddRange(min);
+            } else {
+                return null;
             }
         }
         return result;

@@ -357,8 +357,8 @@ public class ObjBase : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Groups digits in threes from the right, e.g. 1234567 becomes "1 234 567". A sign counts as a
-	/// digit, so -123 becomes "- 123".
+	/// Groups digits in threes from the right, e.g. 1234567 becomes "1 234 567". A sign sits right
+	/// before the digits, so -123456 becomes "-123 456".
 	/// </summary>
 	public static string intToString(int n)
 	{
@@ -368,7 +368,7 @@ public class ObjBase : MonoBehaviour {
 		for (int i = 0; i < s.Length; i++)
 		{
 			// Adds a space before every third reversed character after the first.
-			if (i > 0 && i - Mathf.FloorToInt(i / 3)*3 == 0)
+			if (i > 0 && i - Mathf.FloorToInt(i / 3)*3 == 0 && s [i] != '-')
 			{
 				outs += " ";
 			}

@@ -77,7 +77,7 @@ public class ObjectExplosion : TouchObject {
 	protected float getTorqueSpeed() {
 		// Gives a magnitude between 0.5 and 1 with random sign; with speed 500, the result is ±5
 		// to ±10.
-		return 0.02f*pieceSpeed*(Random.Range(-1f, -0.5f)+2*Mathf.Round(Random.Range(0f, 1f)));
+		return 0.02f*pieceSpeed*Random.Range(-1f, -0.5f)*(1-2*Mathf.Round(Random.Range(0f, 1f)));
 	}
 
 	protected virtual void explode(Vector3 pos){

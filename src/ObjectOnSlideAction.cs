@@ -16,9 +16,9 @@ public class ObjectOnSlideAction : ObjBase
 			if (startPos != TouchObject.NULL_VECTOR2) {
 				Vector2 d = tp - startPos;
 				// A slide fires once either axis moves at least its size; an axis with size 0 is
-				// ignored. startPos is not reset, so it keeps firing every frame while the finger
-				// stays past the threshold.
+				// ignored. The next slide is measured from where this one fired.
 				if ((slideSize.x != 0 && Mathf.Abs (d.x) >= Mathf.Abs (slideSize.x)) || (slideSize.y != 0 && Mathf.Abs (d.y) >= Mathf.Abs (slideSize.y))) {
+					startPos = tp;
 					SendMessage (onSlideMessage);
                     if (onSlideAction != null) {
                         onSlideAction();

@@ -41,9 +41,9 @@ public class ObjectOnTap: TouchObject
 					animator.SetTrigger (animatorTrigger);
 				}
 			}
-			// Only tapping again after a collision adds another impulse; the animator trigger
-			// still fires on every tap past the delay.
-			if (impulse.magnitude > 0 && rigid != null && !impulseLocked) {
+			// With blockImpulseUntilCollide only tapping again after a collision adds another
+			// impulse; the animator trigger still fires on every tap past the delay.
+			if (impulse.magnitude > 0 && rigid != null && !(blockImpulseUntilCollide && impulseLocked)) {
 				rigid.AddForce (impulse, ForceMode.Impulse);
 				impulseLocked = true;
 			}

@@ -42,10 +42,9 @@ public class Tools
 				
 				if( longLabels ){
 					// Long labels pick a plural form from the last digit: 0 or 5-9 use form 3, 2-4
-					// use form 2, 1 keeps form 1 set above. Teens such as 11 or 12 still follow
-					// the last digit.
-					int dd = d%10;
-					int dh = h%10;
+					// use form 2, 1 keeps form 1 set above. 11 to 14 use form 3.
+					int dd = d%100 > 10 && d%100 < 15 ? 0 : d%10;
+					int dh = h%100 > 10 && h%100 < 15 ? 0 : h%10;
 					if( dd == 0 ) days = RecordLocalization.getStringLoc( "days_long_3" ).getString();
 					else if( dd > 1 && dd < 5 ) days = RecordLocalization.getStringLoc( "days_long_2" ).getString();
 					else if( dd >= 5 ) days = RecordLocalization.getStringLoc( "days_long_3" ).getString();
@@ -69,7 +68,7 @@ public class Tools
 				int m = Mathf.FloorToInt( timeSec/60 - h*60 );
 				
 				if( longLabels ){
-					int dh = h%10;
+					int dh = h%100 > 10 && h%100 < 15 ? 0 : h%10;
 					if( dh == 0 ) hours = RecordLocalization.getStringLoc( "hours_long_3" ).getString();
 					else if( dh > 1 && dh < 5 ) hours = RecordLocalization.getStringLoc( "hours_long_2" ).getString();
 					else if( dh >= 5 ) hours = RecordLocalization.getStringLoc( "hours_long_3" ).getString();
@@ -84,10 +83,10 @@ public class Tools
 				strBuild.Append( mins );
 			}
 		} else if( timeSec > 60 ){
-			int m = Mathf.FloorToInt( timeSec/60 );
-			// Seconds round up, so 119.5 s gives m = 1 and s = 60, shown as "01:60" rather than
-			// "02:00".
-			int s = Mathf.CeilToInt( timeSec - m*minSecs );
+			// Seconds round up before the minutes are taken, so 119.5 s is shown as "02:00".
+			int t = Mathf.CeilToInt( timeSec );
+			int m = t/minSecs;
+			int s = t - m*minSecs;
 			
 			strBuild.Append( string.Format( "{0:D2}", m ) );
 			
@@ -139,8 +138,9 @@ public class Tools
 				part2 = m.ToString("00");
 			}
 		} else if( timeSec > 60 ){
-			int m = Mathf.FloorToInt( timeSec/60 );
-			int s = Mathf.CeilToInt( timeSec - m*minSecs );
+			int t = Mathf.CeilToInt( timeSec );
+			int m = t/minSecs;
+			int s = t - m*minSecs;
 			
 			part1 = m.ToString("00");
 			part2 = s.ToString("00");

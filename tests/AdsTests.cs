@@ -232,5 +232,8 @@ public class AdsTests : GameTest
         Assert.False(BANNER.RequiredRewardedVideo());
         EngineHost.Run(180f, 1f);
         Assert.True(BANNER.RequiredRewardedVideo());
+        // Shown and closed before, then clicked: the first click.
+        ShowAndPlay(null).GoTo();
+        Assert.Contains(Stubs.Analytics.AnalyticsService.Events, e => e.Key == "MyBanner.now" && e.Value["value"] == "FirstClick");
     }
 }

@@ -207,8 +207,15 @@ public class MovingGamesTests : GameTest
         game.OnDown();
         EngineHost.Step();
         Assert.Equal(0f, game.flyer.velocity.y, 2);
-        Assert.True(game.flyer.velocity.x > 0);
-        Assert.True(Layout.Until(() => game.Finished(), 20));
+        float vx = game.flyer.velocity.x;
+        var pushes = new List<float> { vx };
+        Assert.True(Layout.Until(() => {
+            if (game.flyer.velocity.x > vx + 1) pushes.Add(game.flyer.velocity.x - vx);
+            vx = game.flyer.velocity.x;
+            return game.Finished();
+        }, 20));
+        // Each push moves from the last size toward the drawn 400 by at most a quarter of the larger.
+        Assert.Equal(new[] { 100, 200, 300, 400 }, pushes.Take(4).Select(Mathf.RoundToInt));
         Assert.True(game.progress.value >= 600);
         Assert.Equal(600f, game.segs.distance);
         Assert.Equal(3, ACCOUNT.GetStars("12"));

@@ -250,6 +250,10 @@ public class PartsTests : GameTest
         Tap(Scr(0, 0));
         EngineHost.Run(0.2f);
         Assert.All(pieces, p => Assert.True(p.gameObject.activeSelf && p.parent == scene && p.position.y < -1));
+        // Each piece turns either way at 0.5 to 1 times 0.02 * pieceSpeed: 5 to 10 degrees a second at 500.
+        float[] z = pieces.Select(p => p.eulerAngles.z).ToArray();
+        EngineHost.Step();
+        Assert.All(pieces.Select((p, i) => Mathf.Abs((p.eulerAngles.z - z[i] + 540) % 360 - 180) / Time.deltaTime), s => Assert.InRange(s, 5f, 10f));
         Assert.Equal(Vector3.zero, boom.transform.localScale);
         EngineHost.Run(0.5f);
         Assert.True(boom != null);
@@ -296,6 +300,12 @@ public class PartsTests : GameTest
         EngineHost.Step();
         Assert.Equal(10f, body.velocity.y, 3);
         Assert.Equal(new[] { "hop", "hop", "hop" }, ball.GetComponent<Animator>().Triggers);
+        // Not blocked until a collision: every tap pushes.
+        ball.blockImpulseUntilCollide = false;
+        Tap(Scr(0, 0));
+        Tap(Scr(0, 0));
+        EngineHost.Step();
+        Assert.Equal(20f, body.velocity.y, 3);
     }
 
     [Fact]

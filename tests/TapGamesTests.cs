@@ -175,8 +175,10 @@ public class TapGamesTests : GameTest
         });
         var game = Open<GameFoodNofood>("13");
 
-        // A wrong item: a mistake, and the cell is emptied without moving the progress.
+        // A wrong item: a mistake, and the cell is emptied without moving the progress; it takes no
+        // more taps this round.
         var wrong = game.cells.First(c => !HoldsFood(c));
+        Tap(wrong.gameObject);
         Tap(wrong.gameObject);
         Assert.Equal(0, wrong.transform.childCount);
         Assert.Equal("no-en", EngineHost.PlayedClips.Last());
@@ -188,7 +190,10 @@ public class TapGamesTests : GameTest
             Assert.Equal(2, food.Count);
             Assert.Equal(new[] { "food" + 2 * round + "(Clone)", "food" + (2 * round + 1) + "(Clone)" },
                 food.Select(c => c.transform.GetChild(0).name).OrderBy(n => n));
-            foreach (var cell in food) Tap(cell.gameObject);
+            Tap(food[0].gameObject);
+            Tap(food[0].gameObject);
+            Assert.Equal(2f * round + 1, game.progress.value);
+            Tap(food[1].gameObject);
             Assert.Equal(2f * round + 2, game.progress.value);
             Assert.Contains("hide", game.cellsContainer.Triggers);
             EngineHost.Run(1.2f);

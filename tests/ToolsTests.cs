@@ -10,9 +10,12 @@ public class ToolsTests : GameTest
     [Theory]
     [InlineData(90000f, true, false, "1days 01hours_short")]
     [InlineData(183600f, true, true, "2days_long_2 03hours_long_2")]
+    [InlineData(990000f, true, true, "11days_long_3 11hours_long_3")]
+    [InlineData(43200.5f, true, true, "12hours_long_3 00mins_long")]
     [InlineData(5400f, true, false, "1hours_short 30mins_short")]
     [InlineData(75f, true, false, "01:15")]
     [InlineData(75f, false, false, "01 15")]
+    [InlineData(119.5f, true, false, "02:00")]
     [InlineData(0.2f, true, false, "1 secs")]
     public void SecondsReadAsDaysHoursMinutesOrSeconds(float secs, bool doubleDot, bool longLabels, string text)
     {
@@ -24,10 +27,10 @@ public class ToolsTests : GameTest
     public void NumbersSplitAndShorten()
     {
         TouchTests.Root();
-        var parts = new[] { 90000f, 5400f, 75f, 5f }.Select(s => { string a, b; Tools.SecondsToString(s, out a, out b); return a + "|" + b; });
-        Assert.Equal(new[] { "1days 01hours_short|", "1|30", "01|15", "00|05" }, parts);
+        var parts = new[] { 90000f, 5400f, 75f, 179.2f, 5f }.Select(s => { string a, b; Tools.SecondsToString(s, out a, out b); return a + "|" + b; });
+        Assert.Equal(new[] { "1days 01hours_short|", "1|30", "01|15", "03|00", "00|05" }, parts);
         Assert.Equal(new[] { "9999", "12.3K", "1.23M" }, new[] { 9999, 12345, 1234567 }.Select(Tools.IntToString));
-        Assert.Equal(new[] { "123", "1 234 567", "-1 234" }, new[] { 123, 1234567, -1234 }.Select(ObjBase.intToString));
+        Assert.Equal(new[] { "123", "1 234 567", "-1 234", "-123", "-123 456" }, new[] { 123, 1234567, -1234, -123, -123456 }.Select(ObjBase.intToString));
     }
 
     [Fact]
@@ -76,6 +79,8 @@ public class ToolsTests : GameTest
         Assert.Null(a.GetNodeTo(new Vector3(-1, 0), Matrix4x4.identity));
         Assert.Same(n[4], n[1].GetNodeTo(new Vector3(1, 0), Matrix4x4.identity));
         Assert.Equal(new[] { n[1] }, a.findNodes(new Vector3(10.2f, 0), 0.5f));
+        a.addNode(new Node(Vector3.zero, "x"));   // a dead end is no path
+        Assert.Equal("abc", string.Concat(Node.GetPath(a, n[2]).Select(x => x.name)));
     }
 
     [Fact]

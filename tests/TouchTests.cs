@@ -219,7 +219,7 @@ public class TouchTests : GameTest
     public void SlidePastItsSizeFiresTheSlideActionAndHides()
     {
         Cam();
-        var s = Part<ObjectOnSlideAction>("s", 0, 0, null, o => o.onSlideHide = true);
+        var s = Part<ObjectOnSlideAction>("s", 0, 0, null);
         int slides = 0;
         s.onSlideAction = () => slides++;
         TouchObject.InitTouchObjectController();
@@ -227,8 +227,14 @@ public class TouchTests : GameTest
         Mouse(Scr(0, 90), true, 2);
         Mouse(Scr(60, 0), true, 2);
         Assert.Equal(0, slides);
-        Mouse(Scr(-110, 0), true);
+        // One slide fires once while the finger stays; the next is measured from where it fired.
+        Mouse(Scr(-110, 0), true, 5);
         Assert.Equal(1, slides);
+        s.onSlideHide = true;
+        Mouse(Scr(-170, 0), true);
+        Assert.Equal(1, slides);
+        Mouse(Scr(-220, 0), true);
+        Assert.Equal(2, slides);
         Assert.False(s.gameObject.activeSelf);
     }
 }
