@@ -674,11 +674,14 @@ public class Game : MonoBehaviour
             SetActive(hideOnComplete, false);
             SetActive(unhideOnComplete, true);
             
-            FLURRY.levelComplete(currLevel.id, stars);
             // Results are saved before sounds and menus run, so the stars are kept even if the
-            // player leaves during the one-second delay.
-            ACCOUNT.AddResults(currLevel.id, stars);
-            ACCOUNT.Save();
+            // player leaves during the one-second delay. With no current level there is no record
+            // to save them under.
+            if(currLevel!=null) {
+                FLURRY.levelComplete(currLevel.id, stars);
+                ACCOUNT.AddResults(currLevel.id, stars);
+                ACCOUNT.Save();
+            }
            
             // Queued, so the win sound plays after the prompt that is already playing instead of
             // cutting it off.

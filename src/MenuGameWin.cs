@@ -24,8 +24,8 @@ public class MenuGameWin : Menu {
         for (int i = 0; i < this.stars.Length; i++) {
             this.stars[i].SetActive(i < stars);
         }
-        text.text = level.txt_finish != null ? level.txt_finish.getString() : "";
-        if (level.finish_url != null) AudioLoader.Get(gameObject, level.finish_url, PlayDictor);
+        text.text = level != null && level.txt_finish != null ? level.txt_finish.getString() : "";
+        if (level != null && level.finish_url != null) AudioLoader.Get(gameObject, level.finish_url, PlayDictor);
     }
 
     protected override void OnSwitchOnComplete() {

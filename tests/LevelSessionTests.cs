@@ -101,11 +101,16 @@ public class LevelSessionTests : GameTest
     public void SceneWithoutIntroTextStartsAtOnce()
     {
         Layout.Menus();
-        Layout.Level<Game>("sandbox");
+        Layout.Level<Game>("sandbox", g => g.messageToWin = "WIN");
         ROOT.initROOT();
         ROOT.OpenScene("sandbox");
         Assert.True(Layout.Until(() => Game.GetCurrGame() != null && Game.GetCurrGame().IsStarted(), 2));
         Assert.False(Menu.HasOpenMenu());
+        // No level record: the win still finishes and opens the win menu.
+        Send("WIN");
+        Assert.True(Game.GetCurrGame().Finished());
+        Assert.True(Layout.Until(() => Menu.HasOpenMenu(), 2));
+        Assert.DoesNotContain(EngineHost.Log, l => l.Contains("NullReference"));
     }
 
     [Fact]
