@@ -864,7 +864,7 @@ public class GameAssemble : Game
     if (balls != null && balls.Count > 0)
     {
       foreach (GameAssemble_Roller ball in balls)
-        PlaceBall(ball);
+        PlaceBall(ball, true);
     }
   }
 

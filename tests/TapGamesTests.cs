@@ -368,7 +368,7 @@ public class TapGamesTests : GameTest
 
     // One ball of three frames (the last carries the hat and eyes slots) rolled between x -2 and 2,
     // its place up right; two menus (hats, eyes) of one item each; both modes required.
-    static void LayoutAssemble()
+    static void LayoutAssemble(float placeX = 3, float placeY = 1)
     {
         Layout.Level<GameAssemble>("scene-1", g => {
             Camera.main.transform.position = new Vector3(0, 0, -10);
@@ -377,7 +377,7 @@ public class TapGamesTests : GameTest
             g.placePrecision = 0.5f;
             g.slotPrecision = 0.7f;
             var rolls = Obj("rolls", g.transform, new Vector3(0, -2, 0));
-            var ball = new GameAssemble_Roller { rolls = new List<GameObject>(), rollRange = new Vector2(2, 0), place = Obj("place", g.transform, new Vector3(3, 1, 0)) };
+            var ball = new GameAssemble_Roller { rolls = new List<GameObject>(), rollRange = new Vector2(2, 0), place = Obj("place", g.transform, new Vector3(placeX, placeY, 0)) };
             for (int i = 0; i < 3; i++) ball.rolls.Add(Obj("roll" + i, rolls.transform, Vector3.zero, true));
             ball.rolls[2].AddComponent<ObjectDrag>();
             DressItem(ball.rolls[2].transform, "slotHat", new Vector3(0, 1, 0), AssembleItem.HatSanta, false);
@@ -486,7 +486,7 @@ public class TapGamesTests : GameTest
         record.AddItem("EyesGlasses", "glasses");
         XMLStoreClass.SaveToXml(record, "snowman.xml");
         ACCOUNT.AddResults("1", 2);
-        LayoutAssemble();
+        LayoutAssemble(1, -1); // a place near the ball's start
         var game = Open<GameAssemble>("1");
         EngineHost.Run(1.2f);
         GameObject last = game.balls[0].rolls[2];
