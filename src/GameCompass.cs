@@ -101,11 +101,8 @@ public class GameCompass : Game
 
         TouchObject.UnLock();
 
-        if(mode == InputMode.Simulator)
-        {
-            // The player-turned rotor is enabled only in simulator mode.
-            compass.enabled = true;
-        }
+        // The player-turned rotor is enabled only in simulator mode.
+        compass.enabled = mode == InputMode.Simulator;
 
         arrow.transform.rotation = ArrowRotation();
     }

@@ -352,6 +352,15 @@ public class TapGamesTests : GameTest
         Assert.False(game.compass.enabled);
         Assert.Equal(3, ACCOUNT.GetStars("4"));
         Assert.True(Layout.Until(WinMenuOpen, 3));
+
+        // The location service coming up later switches to the real compass: the rotor is not turned by touch.
+        game = Open<GameCompass>("4");
+        EngineHost.LocationEnabledByUser = true;
+        EngineHost.CompassHeading = 90;
+        game.StartCoroutine(game.InitializeLocation());
+        EngineHost.Step();
+        Assert.False(game.compass.enabled);
+        Assert.False(game.Finished());
     }
 
     // ---- GameAssemble
