@@ -67,7 +67,7 @@ public class GameRollDown : Game {
 		if(segs == null)
 		{
 			segs = CreateSegs();
-			segStartPos = segs[0].transform.position;
+			segStartPos = segs[0].transform.localPosition;
 		}
 
         Debug.Log("GameRollDown: InitSegs complete");
@@ -277,7 +277,7 @@ public class GameRollDown : Game {
 
 		if(!level_complete)
 		{
-			Vector3 area_pos = roller.transform.parent.TransformPoint(roller.transform.position);
+			Vector3 area_pos = roller.transform.position;
 			area_pos = new Vector3(area_pos.x, area_pos.y, area.transform.position.z);
 
 			area.transform.position = area_pos;

@@ -253,11 +253,12 @@ public class MovingGamesTests : GameTest
 
     GameObject first, track;
 
-    void RollLevel()
+    // x: where the track and the roller's parent sit (the roller itself starts at the origin).
+    void RollLevel(float x = 0)
     {
         Layout.Menus();
         Layout.Level<GameRollDown>("scene-5", g => {
-            track = Child(g, "track");
+            track = Child(g, "track", x);
             var proto = Child(track, "slope");
             var stone = new GameObject("stone");
             stone.tag = "OBSTACLE";
@@ -268,7 +269,7 @@ public class MovingGamesTests : GameTest
             g.segLast = Child(track, "end");
             g.finishLevel = Child(g.segLast.transform, "finish");
             g.onFinishLevelAudio = EngineHost.MakeAudioClip("finish", 1);
-            g.roller = Child(g, "compass").AddComponent<Rigidbody>();
+            g.roller = Child(Child(g, "rig", x), "compass").AddComponent<Rigidbody>();
             g.area = Child(g, "area");
             g.progress = Layout.Bar(g.transform, "distance");
             g.obstacleHelper = EngineHost.NewPrefab("hint");
@@ -278,7 +279,7 @@ public class MovingGamesTests : GameTest
     [Fact]
     public void RollDownRollsToTheFinish()
     {
-        RollLevel();
+        RollLevel(-3000);
         Physics.gravity = new Vector3(200, -100, 0);
         ROOT.initROOT();
         ROOT.OpenGame("5");
@@ -289,6 +290,8 @@ public class MovingGamesTests : GameTest
         first = Enumerable.Range(0, track.transform.childCount).Select(i => track.transform.GetChild(i).gameObject)
             .First(s => s.transform.localPosition.x < -700);
         ((MenuGameTask)Menu.GetActiveMenues()[0]).OnAccept();
+        EngineHost.Run(1);
+        Assert.Equal(game.roller.transform.position.x, game.area.transform.position.x, 0);
         Assert.True(Layout.Until(() => game.Finished(), 15));
         Assert.True(game.segLast.activeSelf);
         Assert.True(first == null);
