@@ -50,13 +50,13 @@ public class SegmentsController : MonoBehaviour
 	{
 		if (segs == null)
 		{
-			// The first segment is reused in place at the origin, and its world position becomes
+			// The first segment is reused in place at the origin, and its local position becomes
 			// the reference for distance checks.
 			segs = new List<GameObject>
 			{
 				CreateSeg(Vector3.zero, segFirst)
 			};
-			segStartPos = segs[0].transform.position;
+			segStartPos = segs[0].transform.localPosition;
 			UpdateSegs();
 		}
 		Debug.Log("SegmentsCotroller: InitSegs complete");
@@ -193,8 +193,8 @@ public class SegmentsController : MonoBehaviour
 		}
 		bool flag = AddSegs(num3, lhs, new Vector3(num, num2, 0f));
 		bool flag2 = AddSegs(num4, rhs, new Vector3(0f - num, 0f - num2, 0f));
-		// Complete once either direction has placed segLast this frame.
-		segs_complete = flag2 || flag;
+		// Complete once either direction has placed segLast, and stays so.
+		segs_complete = segs_complete || flag2 || flag;
 	}
 
 	private void Update()

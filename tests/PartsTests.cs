@@ -179,8 +179,8 @@ public class PartsTests : GameTest
     [Fact]
     public void SegmentsCoverTheViewAndEndWithTheLastAtItsDistance()
     {
-        var strip = Obj("strip").transform;
-        var view = Obj("view").transform;
+        var strip = Obj("strip", null, 500).transform; // off the origin: distances count from its first segment
+        var view = Obj("view", null, 500).transform;
         var segs = strip.gameObject.AddComponent<SegmentsController>();
         segs.viewport = view;
         segs.segsProtos = new List<GameObject> { Obj("proto", strip) };
@@ -192,11 +192,13 @@ public class PartsTests : GameTest
         EngineHost.Step();
         Assert.Equal(new float[] { -2048, -1024, 0, 1024, 2048 }, xs());
         Assert.False(segs.IsSesComplete());
-        view.position = new Vector3(3000, 0, 0);
+        view.position = new Vector3(3500, 0, 0);
         EngineHost.Step();
         Assert.True(segs.IsSesComplete());
         Assert.Equal(new float[] { 0, 1024, 2048, 3072 }, xs());
         Assert.Equal(3072f, X(segs.segLast.transform));
+        EngineHost.Step();
+        Assert.True(segs.IsSesComplete());
     }
 
     [Fact]
