@@ -948,8 +948,7 @@ public class Game : MonoBehaviour
 	protected void CatchMessage(string message)
 	{	switch(message) {
             case "MENU_MESSAGE_START":
-                {   SendMessage(onStartMessage);
-                    SoundStartPlay();
+                {   // StartGame broadcasts the start message and starts the prompt.
                     StartGame();
                     break;
                 }

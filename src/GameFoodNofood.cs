@@ -38,7 +38,7 @@ public class GameFoodNofood : Game
     protected override void Init()
     {
         // setup progressbar
-        progress.Set(0, correctItems.Count);
+        progress.Set(0, countInRound * rounds);
 
         foreach (var cell in cells)
         {

@@ -152,7 +152,8 @@ public class InterfaceGame : MonoBehaviour {
     /// </summary>
     public void OnButtonClose()
     {
-        GetGame().Close(ROOT.OpenMain);
+        if (GetGame() != null)
+            GetGame().Close(ROOT.OpenMain);
     }
 
     /// <summary>
