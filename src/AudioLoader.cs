@@ -19,6 +19,8 @@ public class AudioLoader:MonoBehaviour{
 
     void Load(string url, Action<AudioClip> onComplete) {
         this.onComplete = onComplete;
+        // A load of another url still running is stopped, so the new url is loaded in its place.
+        if (ieLoad != null && url != this.url) { StopCoroutine(ieLoad); ieLoad = null; }
         this.url = url;
         CheckLoad();
     }
@@ -27,7 +29,8 @@ public class AudioLoader:MonoBehaviour{
     void CheckLoad() {
         // Until the file exists locally, retries about once per second from Update.
         if (MovieManager.HasFile(url)) {
-            // Only one load per loader; later calls while ieLoad is set do not start another.
+            // Only one load per loader; later calls for the same url while ieLoad is set do not
+            // start another.
             if (ieLoad == null) {
                 var file = XMLStoreClass.getPath() + MovieManager.GetFileName(url);
                 ieLoad = IELoad(file);

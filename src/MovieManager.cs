@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
@@ -77,8 +78,9 @@ public class MovieManager : MonoBehaviour {
                     loaded_urls.Remove(url);
                 }
             }
-            // E.g. 3 stored of 12 listed gives 0.25.
-            return (float)loaded_urls.Count / (float)urls.Count;
+            // E.g. 3 stored of 12 listed gives 0.25; a url listed twice counts once, an empty one
+            // not at all.
+            return (float)loaded_urls.Count / (float)urls.Where(u => !string.IsNullOrEmpty(u)).Distinct().Count();
         }
         return 0;
     }
@@ -179,10 +181,10 @@ public class MovieManager : MonoBehaviour {
         using (www = UnityWebRequest.Get(url + Tools.DefaultURLSfx())) {
             yield return www.Send();
 
-            // A network error or a "not found" body still marks the url as handled, so the chain
-            // moves on to the next clip and that url is not requested again while loaded_urls
-            // holds it.
-            if (www.isNetworkError || (www.downloadHandler != null && www.downloadHandler.text != null && www.downloadHandler.text.ToLower().Contains("not found"))) {
+            // A network error, an HTTP error status or a "not found" body still marks the url as
+            // handled, so the chain moves on to the next clip and that url is not requested again
+            // while loaded_urls holds it.
+            if (www.isNetworkError || www.isHttpError || (www.downloadHandler != null && www.downloadHandler.text != null && www.downloadHandler.text.ToLower().Contains("not found"))) {
                 www = null;
                 OnLoadComplete(url);
             } else {

@@ -41,6 +41,21 @@ public class ServicesTests : GameTest
 
     static string Saved(string name) { return Path.Combine(TestEnv.DataPath, name); }
 
+    // A server answering every request with 503 and a plain body; http_proxy points at it.
+    static System.Net.HttpListener Busy()
+    {
+        var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        var busy = new System.Net.HttpListener();
+        busy.Prefixes.Add("http://*:" + port + "/");
+        busy.Start();
+        new System.Threading.Thread(() => { try { while (true) { var c = busy.GetContext(); c.Response.StatusCode = 503; c.Response.Close(Encoding.ASCII.GetBytes("busy"), false); } } catch (Exception) { } }) { IsBackground = true }.Start();
+        Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
+        return busy;
+    }
+
     static List<UTNotifications.ScheduledNotification> Scheduled { get { return UTNotifications.Manager.Instance.Scheduled; } }
 
     // Where CorrectTime puts a reminder: inside 9:00-21:00, else the next 9:00.
@@ -139,6 +154,9 @@ public class ServicesTests : GameTest
     {
         string www = TestEnv.Serve();
         TestEnv.Put(www, Media + "ep11-dictor-kit-n-kate-ru.ogg", Ogg(8000, 8000));
+        // The server's strings give the end page no voice: the list still completes.
+        TestEnv.Put(www, "http://data.kids-apps.example/data-apps/studio.rendanor.snowman.localization.xml", Encoding.UTF8.GetBytes(
+            "<ArrayOfStringLocalized><StringLocalized><key>dictor-url-end</key><en></en><ru></ru></StringLocalized></ArrayOfStringLocalized>"));
         ROOT.initROOT();
         int completed = 0;
         MovieManager.Instance.onLoadComplete.AddListener(() => completed++);
@@ -150,6 +168,14 @@ public class ServicesTests : GameTest
         Assert.True(Layout.Until(() => MovieManager.IsReady(), 10f));
         Assert.True(File.Exists(Saved("ep11-dictor-kit-n-kate-ru.ogg")));
         Assert.Equal(2, completed);
+
+        // A server error's body is no clip: nothing is saved.
+        using (Busy()) {
+            ACCOUNT.SetLanguage(Language.English);
+            EngineHost.Step();
+            Assert.True(Layout.Until(() => MovieManager.IsReady(), 10f));
+        }
+        Assert.False(File.Exists(Saved("ep11-dictor-kit-n-kate-en.ogg")));
     }
 
     [Fact]
@@ -175,6 +201,13 @@ public class ServicesTests : GameTest
         ROOT.OpenGame("6");
         Assert.True(Layout.Until(() => EngineHost.PlayedClips.Contains("ep11-scene6-intro-en"), 3f));
         Assert.Same(menu, Menu.GetActiveMenues().OfType<MenuGameTask>().Single());
+
+        // Another voice asked while the first still loads is the one given.
+        AudioClip got = null;
+        AudioLoader.Get(menu.gameObject, Media + "ep11-scene3-intro-en.ogg", c => got = c);
+        AudioLoader.Get(menu.gameObject, Media + "ep11-scene6-intro-en.ogg", c => got = c);
+        Assert.True(Layout.Until(() => got != null, 2f));
+        Assert.Equal("ep11-scene6-intro-en", got.name);
     }
 
     // ---- other apps

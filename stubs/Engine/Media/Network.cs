@@ -215,6 +215,9 @@ namespace UnityEngine.Networking
         /// <summary>True when the request failed to reach the server (an HTTP error status is not a network error).</summary>
         public bool isNetworkError { get { WebResult r = result; return r != null && r.networkError; } }
 
+        /// <summary>True when the server answered with an HTTP error status.</summary>
+        public bool isHttpError { get { WebResult r = result; return r != null && r.error != null && !r.networkError; } }
+
         public AsyncOperation Send()
         {
             if (operation == null)
