@@ -76,13 +76,12 @@ public class ObjectAudioPlayer : MonoBehaviour {
 		if (audioSource != null)
 		{
 			audioSource.Stop();
-			
-			if (iePlay != null)
-			{
-				StopCoroutine(iePlay);
-			}
-			iePlay = null;
 		}
+		if (iePlay != null)
+		{
+			StopCoroutine(iePlay);
+		}
+		iePlay = null;
 	}
 	
 	void OnDisable()

@@ -331,6 +331,14 @@ public class PartsTests : GameTest
         Assert.False(player.GetComponent<AudioSource>().isPlaying);
         set.Stop();
         Assert.False(set.objBase.IsAudioPlaying());
+        // A player with no AudioSource, switched off and on while sounds are muted, plays once they are back.
+        ObjBase.mute = true;
+        var bare = Part<ObjectAudioPlayer>("bird", 0, 0, null, p => { p.clips = new List<AudioClip> { Clip("tweet") }; p.startOnAwake = true; });
+        bare.gameObject.SetActive(false);
+        bare.gameObject.SetActive(true);
+        ObjBase.mute = false;
+        EngineHost.Run(0.6f);
+        Assert.Contains("tweet", EngineHost.PlayedClips);
     }
 
     [Fact]
