@@ -430,7 +430,7 @@ public class Node  {
         return GetPath(nodeFrom, nodeTo, doneList);
     }
 
-    public string ToString()
+    public override string ToString()
     {
         string sNodes = "none";
         if (nodes != null)

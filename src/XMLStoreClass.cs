@@ -105,11 +105,13 @@ public class XMLStoreClass
 				stringWriter.Close();
 				// FileMode.Create truncates an existing file, so a failed write can leave it
 				// partial.
-				System.IO.StreamWriter streamWriter = new StreamWriter(System.IO.File.Open(fileName, FileMode.Create, FileAccess.Write, FileShare.ReadWrite), Encoding.UTF8);
-				string text = CodeString(((object)stringBuilder).ToString());
-				streamWriter.Write(text);
-				streamWriter.Close();
-				return;
+				using (System.IO.StreamWriter streamWriter = new StreamWriter(System.IO.File.Open(fileName, FileMode.Create, FileAccess.Write, FileShare.ReadWrite), Encoding.UTF8))
+				{
+					string text = CodeString(((object)stringBuilder).ToString());
+					streamWriter.Write(text);
+					streamWriter.Close();
+					return;
+				}
 			}
 			catch (Exception inner)
 			{
