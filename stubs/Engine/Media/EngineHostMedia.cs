@@ -51,5 +51,11 @@ namespace UnityEngine
         {
             player.EndPlayback();
         }
+
+        /// <summary>The video of this player cannot be had: it stops preparing or playing and raises errorReceived.</summary>
+        public static void FailVideo(VideoPlayer player, string message)
+        {
+            player.Fail(message);
+        }
     }
 }

@@ -8,10 +8,12 @@ namespace UnityEngine.Video
     public enum VideoSource { VideoClip, Url }
 
     /// <summary>Prepare completes on a later frame (isPrepared, prepareCompleted); Play/Pause/Stop drive isPlaying;
-    /// time advances with game time while playing; the host ends playback with EngineHost.EndVideo.</summary>
+    /// time advances with game time while playing; the host ends playback with EngineHost.EndVideo, or fails the video
+    /// (errorReceived, as Unity on a URL it cannot open) with EngineHost.FailVideo.</summary>
     public sealed class VideoPlayer : Behaviour
     {
         public delegate void EventHandler(VideoPlayer source);
+        public delegate void ErrorEventHandler(VideoPlayer source, string message);
 
         string m_Url;
         VideoSource m_Source = VideoSource.VideoClip;
@@ -26,6 +28,9 @@ namespace UnityEngine.Video
 
         [field: NonSerialized]
         public event EventHandler prepareCompleted;
+
+        [field: NonSerialized]
+        public event ErrorEventHandler errorReceived;
 
         public string url { get { return m_Url; } set { m_Url = value; } }
         public VideoSource source { get { return m_Source; } set { m_Source = value; } }
@@ -74,6 +79,14 @@ namespace UnityEngine.Video
         {
             playing = false;
             playWhenPrepared = false;
+        }
+
+        internal void Fail(string message)
+        {
+            preparing = false;
+            EndPlayback();
+            ErrorEventHandler handler = errorReceived;
+            if (handler != null) handler(this, message);
         }
 
         void StartPlaying()
