@@ -68,7 +68,7 @@ public class BannerAdmob : BANNER {
 	public override void showBanner() {
         lastRequestTime = -1f;
       
-		if (!visible) {
+		if (!visible && bannerView != null) {
 			visible = true;
             calcBannerSize();
             AdRequest request = new AdRequest.Builder().Build();
@@ -80,7 +80,9 @@ public class BannerAdmob : BANNER {
 
     public override void hideBanner() {
 		visible = false;
-		bannerView.Hide();
+		if (bannerView != null) {
+			bannerView.Hide();
+		}
         OutDebug("ad-ad-ad-ad-ad BannerAdmobAndroid.hideBanner - BANNER OFF");
     }
 

@@ -136,7 +136,7 @@ public class BannerMy : BANNER {
         RecordAdsData res = null;
         double min = Double.MaxValue;
         foreach (RecordAdsData buf in recordAds.ads) {
-            if ((buf.GetLanguage() == ACCOUNT.language || buf.GetLanguage() == Language.Unknown) && (buf.app_ids == null || buf.app_ids.Count < 1 || buf.app_ids.Contains("studio.rendanor.snowman"))) {
+            if (buf.pic_url != null && (buf.GetLanguage() == ACCOUNT.language || buf.GetLanguage() == Language.Unknown) && (buf.app_ids == null || buf.app_ids.Count < 1 || buf.app_ids.Contains("studio.rendanor.snowman"))) {
                 RecordAdsState state = GetState(buf.ads_id);
                 if (state == null) {
                     return buf;
@@ -157,6 +157,9 @@ public class BannerMy : BANNER {
         WWW www = new WWW(ads.pic_url);
         yield return www;
         iePrepare = null;
+        if (www.error != null) {
+            yield break;
+        }
         adsTexture = www.texture;
         adsTexture.name = ads.pic_url;
         OutDebug("Texture loaded: name=" + adsTexture.name + ", for ads=" + ads.ads_id);

@@ -63,7 +63,8 @@ public class BannerMyShowController : MonoBehaviour
 	{
 		WWW www = new WWW(ads.pic_url);
 		yield return www;
-		adsTexture = www.texture;
+		adsTexture = www.error == null ? www.texture : null;
+		www.Dispose();
 		if (adsTexture != null)
 		{
 			ShowAds(ads.video_url, adsTexture);
@@ -83,10 +84,11 @@ public class BannerMyShowController : MonoBehaviour
 		if (player != null)
 		{
 			// The video surface and the picture stay hidden until preparation ends. The close
-			// button stays hidden until playback stops.
+			// button stays hidden until playback stops or the video fails.
 			player.gameObject.SetActive(true);
 			player.GetComponent<RawImage>().enabled = false;
 			player.prepareCompleted += OnPlayerReady;
+			player.errorReceived += OnPlayerError;
 			player.url = video_url;
 			player.Prepare();
 			if (this.image != null)
@@ -115,12 +117,23 @@ public class BannerMyShowController : MonoBehaviour
 		checkPlayerStopTime = Time.realtimeSinceStartup + 1f;
 	}
 
+	private void OnPlayerError(VideoPlayer player, string message)
+	{
+		// A video that cannot be prepared or played ends as a stopped one: Update shows the picture
+		// and the close button.
+		checkPlayerStopTime = Time.realtimeSinceStartup + 1f;
+	}
+
 	public void GoTo()
 	{
 		if (ads != null)
 		{
-			// Always uses the Android link.
+			// The link of the platform the game is built for.
+#if UNITY_IOS
+			Application.OpenURL(ads.goto_url_ios);
+#else
 			Application.OpenURL(ads.goto_url_android);
+#endif
 		}
 		if (onComplete != null)
 		{

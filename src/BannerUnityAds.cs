@@ -40,7 +40,7 @@ public class BannerUnityAds : BANNER {
             break;
             case ShowResult.Failed:
                 FLURRY.sendEvent("UnityAdsVideo", "failed");
-                res = 1;
+                res = -1;
             break;
             
         }

@@ -93,7 +93,15 @@ public class OtherApps : XMLStoreClass
         {
             XmlSerializer xm = new XmlSerializer(typeof(RecordApps));
             Stream s = new MemoryStream(new UTF8Encoding().GetBytes(www.text));
-            RecordApps res = (RecordApps)xm.Deserialize(s);
+            RecordApps res = null;
+            // An answer that is no list reads as a failed download.
+            try
+            {
+                res = (RecordApps)xm.Deserialize(s);
+            }
+            catch (System.InvalidOperationException)
+            {
+            }
             s.Close();
 
             Debug.Log("www: " + www.text);

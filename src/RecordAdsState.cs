@@ -8,7 +8,7 @@ public class RecordAdsState
 
 	public bool clicked;
 
-	public string ToString()
+	public override string ToString()
 	{
 		// date holds a Windows file time in UTC.
 		DateTime dateTime = DateTime.FromFileTimeUtc(date);

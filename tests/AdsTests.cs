@@ -131,6 +131,7 @@ public class AdsTests : GameTest
         var state = States().Single();
         Assert.Equal("own1", state.ads_id);
         Assert.True(state.clicked);
+        Assert.True(Logged("{ads_id=own1, clicked=True"));
         Assert.Contains(Stubs.Analytics.AnalyticsService.Events, e => e.Key == "MyBanner.own1" && e.Value["value"] == "FirstClick");
     }
 
@@ -142,13 +143,23 @@ public class AdsTests : GameTest
         ServeConfig(
             new RecordAdsData { app_ids = new List<string> { App }, id_Android_app_id = "mine", id_UnityAds_android = "unity-mine" },
             new RecordAdsData { id_Android_banner = "banner-all" },
-            new RecordAdsData { app_ids = new List<string> { "studio.other" }, id_Android_app_id = "other", id_Android_banner = "banner-other" });
+            new RecordAdsData { app_ids = new List<string> { "studio.other" }, id_Android_app_id = "other", id_Android_banner = "banner-other" },
+            Own("own1", "en", 30, App));
+        string pic = Path.Combine(TestEnv.DataPath, "www", "www.ads-config.example", "pics", "own1.png");
+        File.Move(pic, pic + ".away");
         ROOT.initROOT();
         Assert.True(Layout.Until(() => ROOT.Root.GetComponent<BannerMy>() != null, 3f));
         BANNER.PrintAdsData();
         Assert.True(Logged("id_Android_app_id = mine"));
         Assert.True(Logged("id_Android_banner = banner-all"));
         Assert.True(Logged("id_UnityAds_android = unity-mine"));
+        // The own ad after the entries of ids: not ready while its picture fails, ready once a request gets it.
+        EngineHost.WaitForRequests();
+        EngineHost.Run(1f);
+        Assert.False(BANNER.HasRewardedVideo());
+        File.Move(pic + ".away", pic);
+        BANNER.RequestRewardedVideo();
+        Assert.True(Layout.Until(() => BANNER.HasRewardedVideo(), 5f));
     }
 
     [Theory]
@@ -229,6 +240,12 @@ public class AdsTests : GameTest
         ShowAndPlay(null).Close();
         EngineHost.Run(1f);
         Assert.True(BANNER.HasRewardedVideo()); // delay_mins 0: the ad is due again at once
+        // Its video fails: the picture and the close button show all the same.
+        BANNER.ShowRewardedVideo(null);
+        EngineHost.FailVideo(Shown().player, "unreachable");
+        Assert.True(Layout.Until(() => Shown().buttonClose.activeSelf && Shown().image.gameObject.activeSelf, 3f));
+        Shown().Close();
+        EngineHost.Run(1f);
         Assert.False(BANNER.RequiredRewardedVideo());
         EngineHost.Run(180f, 1f);
         Assert.True(BANNER.RequiredRewardedVideo());

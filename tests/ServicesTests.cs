@@ -215,9 +215,11 @@ public class ServicesTests : GameTest
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
-    public void WithoutTheServerTheSavedListElseTheBuiltInOne(bool saved)
+    [InlineData(true, true)]
+    public void WithoutTheServerTheSavedListElseTheBuiltInOne(bool saved, bool noList = false)
     {
-        TestEnv.Serve();
+        string www = TestEnv.Serve();
+        if (noList) TestEnv.Put(www, Catalog + "other-apps.xml", Encoding.UTF8.GetBytes("Service unavailable"));
         if (saved) File.WriteAllBytes(Saved("other-apps.xml"), AppsXml("app.saved|s.png"));
         GetApps();
         var expected = saved ? new[] { "app.saved" } : RecordApps.appsLocal.Select(a => a.app_id).ToArray();
