@@ -18,10 +18,10 @@ public class Acceleration : MonoBehaviour {
     }
 
 	/// <summary>
-	/// Runs per frame rather than per physics step, so the applied velocity change per second
-	/// scales with frame rate.
+	/// Runs per physics step, so the velocity changes by acceleration each second whatever the
+	/// frame rate.
 	/// </summary>
-	private void Update() {
+	private void FixedUpdate() {
         rigid.AddForce (acceleration, ForceMode.Acceleration);
 	}
 }

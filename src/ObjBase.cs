@@ -543,8 +543,9 @@ public class ObjBase : MonoBehaviour {
 
 	private static void deleteObj(GameObject gameObj)
 	{
-		// Children go first so their meshes are freed before the parent is destroyed.
-		for (int i = 0; i < gameObj.transform.childCount; i++) {
+		// Children go first so their meshes are freed before the parent is destroyed; from the
+		// last, since each one leaves its parent at once.
+		for (int i = gameObj.transform.childCount - 1; i >= 0; i--) {
 			deleteObj (gameObj.transform.GetChild (i).gameObject);
 		}
 

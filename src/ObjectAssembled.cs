@@ -23,8 +23,9 @@ public class ObjectAssembled : MonoBehaviour {
 	private void Insert(string itemName, GameObject place)
 	{
 		if (!string.IsNullOrEmpty (itemName)) {
-			GameObject res = Instantiate(Resources.Load(resourcePath + itemName) as GameObject);
-			Insert(res, place);
+			GameObject res = Resources.Load(resourcePath + itemName) as GameObject;
+			// An item with no resource leaves its place untouched.
+			if (res != null) Insert(Instantiate(res), place);
 		}
 	}
 

@@ -78,6 +78,8 @@ public class ObjectRotor: TouchObject
 			Vector2 dv = (touchPoint - v);
 			float a = Mathf.Atan2 (vold.y, vold.x) * 180 / Mathf.PI;
 			float a2 = Mathf.Atan2 (dv.y, dv.x) * 180 / Mathf.PI;
+			// Taken the short way round, so crossing the left side (180 to -180) gives no jump.
+			if (a2 - a > 180) a2 -= 360; else if (a2 - a < -180) a2 += 360;
 
 			float sr = transform.rotation.eulerAngles.z;
 			if (sr > 180) {

@@ -103,9 +103,10 @@ public class ObjectShaker: TouchObject {
 	}
 
 	private void stopShake() {
+		// A shaker that never started has no start rotation to put back.
+		if (isON) transform.localRotation = startRotation;
 		isON = false;
 		startTime = 0;
-		transform.localRotation = startRotation;
 	}
 	protected override void CatchMessage (string message)
 	{

@@ -12,7 +12,7 @@ public class TouchObjectExtended : TouchObject {
 	private int n;
 	
 	protected override void onTapAction(){
-		if( audioActions != null ){
+		if( audioActions != null && audioActions.Length > 0 ){
 			// Plays the clip chosen last tap, then picks the next one; n starts at 0.
 			audioAction = audioActions[ n ];
 			
@@ -29,6 +29,8 @@ public class TouchObjectExtended : TouchObject {
 					n = incN( n );
 					count = 0;
 				}
+			}else{
+				count = 0;
 			}
 			lastN = n;
 		}

@@ -51,6 +51,9 @@ public class PartsTests : GameTest
         var scale = Part<ObjectScale>("scale", 0, 0, null, o => { o.scaleTo = 2; o.startOnAwake = true; });
         var shake = Part<ObjectShaker>("shake", 0, 0, null, o => { o.angleMax = 30; o.linear = true; o.dir = 1; o.startOnAwake = true; });
         var osc = Part<ObjectOscillator>("osc", 0, 0, root, o => { o.maxDY = 0; o.oscillNum = 1; o.dir = 1; o.startOnAwake = true; o.messageOnFinish = "SWUNG"; });
+        var idle = Part<ObjectShaker>("idle", 0, 0, root, o => { o.messageToStop = "STILL"; o.transform.localRotation = Quaternion.Euler(0, 0, 20); });
+        ObjBase.SendMessageDown("STILL");   // not started: keeps its rotation
+        Assert.Equal(20f, Z(idle.transform), 3);
         EngineHost.Run(0.25f);
         Assert.InRange(Z(rot.transform), 80f, 100f);
         Assert.InRange(scale.transform.localScale.x, 1.4f, 1.6f);

@@ -503,9 +503,11 @@ public class TapGamesTests : GameTest
         var shown = new GameObject("figure").AddComponent<ObjectAssembled>();
         shown.fileName = "snowman.xml";
         shown.resourcePath = "dress/";
-        shown.places = new List<GameAssemble_AssembleItem> { DressItem(shown.transform, "hatPlace", Vector3.zero, AssembleItem.HatSanta, false) };
+        shown.places = new List<GameAssemble_AssembleItem> { DressItem(shown.transform, "eyesPlace", Vector3.zero, AssembleItem.EyesGlasses, false),
+            DressItem(shown.transform, "hatPlace", Vector3.zero, AssembleItem.HatSanta, false) };
         EngineHost.Step();
-        Assert.Equal("hat(Clone)", shown.places[0].transform.GetChild(0).name);
+        Assert.Equal(0, shown.places[0].transform.childCount);   // no "dress/glasses" resource: the place stays empty
+        Assert.Equal("hat(Clone)", shown.places[1].transform.GetChild(0).name);
 
         // Replay resets the figure: the file goes and the level opens unfinished.
         game.interfaceGame.OnButtonReplay();

@@ -47,6 +47,9 @@ public class ToolsTests : GameTest
         Assert.Equal(2, ObjBase.findWithNameDeepSet(top, "target").Length);
         ObjBase.SetAlpha(top, 0.3f);
         Assert.Equal(0.3f, ObjBase.GetAlpha(top), 3);
+        var meshes = new[] { "m0", "m1", "m2" }.Select(n => { var m = new GameObject(n); m.transform.SetParent(top.transform); return m.AddComponent<MeshFilter>().mesh; }).ToArray();
+        ObjBase.Delete(top);
+        Assert.All(meshes, m => Assert.True(m == null));   // every child's mesh is freed
 
         var parent = new GameObject("parent").AddComponent<ObjBase>();
         ObjectMoveTo Mover(bool ignore) => TouchTests.Part<ObjectMoveTo>("m", 0, 0, parent.transform, m => { m.moveVector = new Vector3(100, 0, 0); m.startOnAwake = true; m.ignoreFreeze = ignore; });

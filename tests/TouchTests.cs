@@ -112,6 +112,11 @@ public class TouchTests : GameTest
         TouchObject.InitTouchObjectController();
         for (int i = 0; i < 5; i++) { Tap(Scr(0, 0)); EngineHost.Run(0.3f); }
         Assert.Equal(new[] { "c0", "c1", "c2", "c0" }, EngineHost.PlayedClips);
+        var none = Part<TouchObjectExtended>("none", 300, 0, null, t => t.audioActions = new AudioClip[0]);
+        int taps = 0;
+        none.onTapActionExtern = () => taps++;
+        Tap(Scr(300, 0));
+        Assert.Equal(1, taps);
     }
 
     [Fact]
@@ -213,6 +218,12 @@ public class TouchTests : GameTest
         Assert.Equal(180f, rotor.transform.eulerAngles.z, 0);
         Assert.Equal(180f, gear.transform.eulerAngles.z, 0);
         Assert.Equal(new[] { "TURNED" }, sink.Triggers);
+        // A finger crossing the left side (180 to -180) turns on without a jump.
+        var second = Part<ObjectRotor>("second", 0, 0, root, r => { r.checkRotationAngle = 45; r.checkRotationMessage = "TURNED"; });
+        Mouse(Scr(0, 0), false, 2);
+        for (int a = 157; a <= 220; a += 9) Mouse(Scr(200 * Mathf.Cos(a * Mathf.PI / 180), 200 * Mathf.Sin(a * Mathf.PI / 180)), true, a == 157 ? 2 : 1);
+        Assert.Equal(63f, second.transform.eulerAngles.z, 0);
+        Assert.Equal(new[] { "TURNED", "TURNED" }, sink.Triggers);
     }
 
     [Fact]

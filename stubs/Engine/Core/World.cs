@@ -443,8 +443,15 @@ namespace UnityEngine
             }
         }
 
+        // FixedUpdate of every enabled behaviour (one physics step a frame here), then the bodies move.
         internal static void PhysicsPhase(float dt)
         {
+            List<MonoBehaviour> list = new List<MonoBehaviour>();
+            foreach (GameObject g in Objects())
+                foreach (Component c in g.components)
+                    if (c is MonoBehaviour && ((MonoBehaviour)c).started) list.Add((MonoBehaviour)c);
+            foreach (MonoBehaviour mb in list)
+                if (!mb.destroyed && mb.enabledFlag && mb.go.activeInHierarchy) Invoke(mb, "FixedUpdate");
             foreach (GameObject g in Objects())
                 if (g.activeInHierarchy)
                     foreach (Component c in g.components.ToArray())
