@@ -45,7 +45,7 @@ public class MousePointer : TouchObject
 		// The pointer only follows the mouse while not busy.
 		if (Time.time >= busyTime)
 		{
-			Vector3 position = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+			Vector3 position = (Camera.main != null) ? Camera.main.ScreenToWorldPoint(Input.mousePosition) : base.transform.position;
 			position.z = ((Camera.main != null) ? (Camera.main.transform.position.z + dz) : base.transform.position.z);
 			base.transform.position = position;
 			if (!TouchObject.isGlobalTouch())

@@ -72,13 +72,13 @@ public class ObjectDrag : TouchObject {
 			if(baseDelta.magnitude > 0){
 				float k = delta.magnitude/baseDelta.magnitude;
 				transform.localScale = transform.parent.InverseTransformVector(targetToScale.lossyScale + (baseScale-targetToScale.lossyScale)*k);
-				var d = Quaternion.Angle(baseRotation, targetToScale.transform.rotation);
+				var d = targetToScale.transform.rotation.eulerAngles.z - baseRotation.eulerAngles.z;
 				if(d > 180f) d-=360;	//возможно, эти ситуации не встречаются, но на всякий случай
 				if(d < -180f) d+=360;
-				// Rotation goes to the full angle difference at the target and to zero at the base
+				// Rotation goes to the target's at the target and to the base rotation at the base
 				// distance.
 				var new_z = d*(1-k);
-				transform.rotation = Quaternion.AngleAxis(new_z, Vector3.back);
+				transform.rotation = baseRotation * Quaternion.AngleAxis(new_z, Vector3.forward);
 			}
 		} 
 	}

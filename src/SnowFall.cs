@@ -46,9 +46,9 @@ public class SnowFall : MonoBehaviour
 		{
 			ObjectMoveTo objectMoveTo = item.AddComponent<ObjectMoveTo>();
 			objectMoveTo.moveTime = Random.Range(timeMin, timeMax);
-			// Fall distance is the screen height plus 60, so flakes pass fully off-screen before
+			// Fall distance is the target height plus 60, so flakes pass fully off-screen before
 			// looping.
-			objectMoveTo.moveVector = new Vector3(0f, 0f - (float)Screen.height - 60f, 0f);
+			objectMoveTo.moveVector = new Vector3(0f, 0f - targetHeight - 60f, 0f);
 			objectMoveTo.startOnAwake = true;
 			objectMoveTo.startPhase = -1f;
 			objectMoveTo.loop = true;
