@@ -152,11 +152,7 @@ public class BANNER : ObjBase {
         Debug.Log("InitUnityAds");
 		if (providerUnityAds == null) {
 			if (id_UnityAds_android != null || id_UnityAds_iOS != null) {
-#if UNITY_IOS
-                string game_id = id_UnityAds_iOS;
-#else
-                string game_id = id_UnityAds_android;
-#endif
+                string game_id = Application.platform == RuntimePlatform.IPhonePlayer ? id_UnityAds_iOS : id_UnityAds_android;
 				providerUnityAds = ROOT.Root.gameObject.AddComponent<BannerUnityAds>();
 				providerUnityAds.init(game_id);
 			}
@@ -171,15 +167,15 @@ public class BANNER : ObjBase {
 			string banner = null;
 			string inter = null;
 
-#if UNITY_IOS
-            app = id_iOS_app_id;
-            banner = id_iOS_banner;
-            inter = id_iOS_interstitial;
-#else
+            if (Application.platform == RuntimePlatform.IPhonePlayer) {
+                app = id_iOS_app_id;
+                banner = id_iOS_banner;
+                inter = id_iOS_interstitial;
+            } else {
             app = id_Android_app_id;
             banner = id_Android_banner;
             inter = id_Android_interstitial;
-#endif
+            }
 
 			if (app != null && (banner != null || inter != null)) {
 				BannerAdmob bAM = ROOT.Root.gameObject.AddComponent<BannerAdmob>();

@@ -128,12 +128,8 @@ public class BannerMyShowController : MonoBehaviour
 	{
 		if (ads != null)
 		{
-			// The link of the platform the game is built for.
-#if UNITY_IOS
-			Application.OpenURL(ads.goto_url_ios);
-#else
-			Application.OpenURL(ads.goto_url_android);
-#endif
+			// The link of the platform the game runs on.
+			Application.OpenURL(Application.platform == RuntimePlatform.IPhonePlayer ? ads.goto_url_ios : ads.goto_url_android);
 		}
 		if (onComplete != null)
 		{

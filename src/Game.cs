@@ -948,7 +948,8 @@ public class Game : MonoBehaviour
 	protected void CatchMessage(string message)
 	{	switch(message) {
             case "MENU_MESSAGE_START":
-                {   // StartGame broadcasts the start message and starts the prompt.
+                {   SendMessage(onStartMessage);
+                    SoundStartPlay();
                     StartGame();
                     break;
                 }

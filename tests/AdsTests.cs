@@ -249,8 +249,10 @@ public class AdsTests : GameTest
         Assert.False(BANNER.RequiredRewardedVideo());
         EngineHost.Run(180f, 1f);
         Assert.True(BANNER.RequiredRewardedVideo());
-        // Shown and closed before, then clicked: the first click.
+        // Shown and closed before, then clicked: the first click; on an iPhone, the iOS link.
+        EngineHost.Platform = RuntimePlatform.IPhonePlayer;
         ShowAndPlay(null).GoTo();
         Assert.Contains(Stubs.Analytics.AnalyticsService.Events, e => e.Key == "MyBanner.now" && e.Value["value"] == "FirstClick");
+        Assert.Equal(new[] { "http://ios.example/now" }, EngineHost.OpenedUrls);
     }
 }
