@@ -446,12 +446,7 @@ namespace UnityEngine
         // FixedUpdate of every enabled behaviour (one physics step a frame here), then the bodies move.
         internal static void PhysicsPhase(float dt)
         {
-            List<MonoBehaviour> list = new List<MonoBehaviour>();
-            foreach (GameObject g in Objects())
-                foreach (Component c in g.components)
-                    if (c is MonoBehaviour && ((MonoBehaviour)c).started) list.Add((MonoBehaviour)c);
-            foreach (MonoBehaviour mb in list)
-                if (!mb.destroyed && mb.enabledFlag && mb.go.activeInHierarchy) Invoke(mb, "FixedUpdate");
+            InvokeStarted("FixedUpdate");
             foreach (GameObject g in Objects())
                 if (g.activeInHierarchy)
                     foreach (Component c in g.components.ToArray())
@@ -460,12 +455,18 @@ namespace UnityEngine
 
         internal static void UpdatePhase()
         {
+            InvokeStarted("Update");
+        }
+
+        // Calls the method on every started behaviour that is enabled and active.
+        static void InvokeStarted(string method)
+        {
             List<MonoBehaviour> list = new List<MonoBehaviour>();
             foreach (GameObject g in Objects())
                 foreach (Component c in g.components)
                     if (c is MonoBehaviour && ((MonoBehaviour)c).started) list.Add((MonoBehaviour)c);
             foreach (MonoBehaviour mb in list)
-                if (!mb.destroyed && mb.enabledFlag && mb.go.activeInHierarchy) Invoke(mb, "Update");
+                if (!mb.destroyed && mb.enabledFlag && mb.go.activeInHierarchy) Invoke(mb, method);
         }
 
         internal static void EngineFramePhase()
