@@ -44,10 +44,7 @@ public class ServicesTests : GameTest
     // A server answering every request with 503 and a plain body; http_proxy points at it.
     static System.Net.HttpListener Busy()
     {
-        var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
+        int port = TestEnv.FreePort();
         var busy = new System.Net.HttpListener();
         busy.Prefixes.Add("http://*:" + port + "/");
         busy.Start();

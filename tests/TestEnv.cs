@@ -58,14 +58,21 @@ public static class TestEnv
         Serve(); // no request leaves this machine: what the test puts on the server is all there is
     }
 
-    // Starts the content-server stand-in over a fresh folder and points http_proxy at it; gives the folder.
-    public static string Serve()
+    // A local port no one listens on.
+    public static int FreePort()
     {
-        StopServer();
         var l = new TcpListener(IPAddress.Loopback, 0);
         l.Start();
         int port = ((IPEndPoint)l.LocalEndpoint).Port;
         l.Stop();
+        return port;
+    }
+
+    // Starts the content-server stand-in over a fresh folder and points http_proxy at it; gives the folder.
+    public static string Serve()
+    {
+        StopServer();
+        int port = FreePort();
         string folder = Path.Combine(DataPath, "www");
         Directory.CreateDirectory(folder);
         server = new Stubs.Content.ContentServer(folder, port);
