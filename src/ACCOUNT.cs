@@ -141,9 +141,8 @@ public class ACCOUNT : XMLStoreClass{
 				scene_id=scene_id,
 				stars=stars,
 			};
-			DateTime time=DateTime.UtcNow;
 			// Set only when the scene is first recorded, even if that attempt failed.
-			rr.first_win_time = time.ToFileTimeUtc();
+			rr.first_win_time = DateTime.UtcNow.ToFileTimeUtc();
 			
 			if(stars < 1) {
 				rr.fails_inrow = 1;
@@ -167,8 +166,7 @@ public class ACCOUNT : XMLStoreClass{
 	public uint getCompleteSceneCount(){
 		if(record.results==null) return 0;
 		uint res=0;
-		foreach (var i in record.results) {
-			RecordResult r = i as RecordResult;
+		foreach (var r in record.results) {
 			// Only scenes with at least one star count as complete.
 			if( (r!=null && r.stars>0)){//сцены зачтены, а не первый бонус, как при первоначальной реализации
 				res++;
@@ -366,8 +364,8 @@ public class ACCOUNT : XMLStoreClass{
     {
         // Seconds since the start of the month only; month and year are ignored, so values wrap
         // across months.
-        return (float)dateTime.Second + (float)dateTime.Minute * 60.0f + (float)dateTime.Hour * 60f*60.0f
-            + (float)dateTime.Day * 60f * 60.0f * 24.0f;
+        return dateTime.Second + dateTime.Minute * 60.0f + dateTime.Hour * 60f*60.0f
+            + dateTime.Day * 60f * 60.0f * 24.0f;
     }
 
     static public int GetSolvedNumber() {

@@ -44,19 +44,19 @@ public class AudioLoader:MonoBehaviour{
     }
 
     IEnumerator IELoad(string fileName) {
-        WWW url = new WWW("file:///"+fileName);
+        WWW www = new WWW("file:///"+fileName);
         // Any name containing .ogg is treated as Ogg Vorbis, everything else as WAV.
         AudioType type = fileName.Contains(".ogg") ? AudioType.OGGVORBIS : AudioType.WAV;
-		while (!url.isDone) {yield return null;}
+		while (!www.isDone) {yield return null;}
 
         AudioClip loadedClip = null;
 		// Some failures arrive as a body containing "not found" instead of an error.
-		if (!string.IsNullOrEmpty (url.error)
-			|| (!string.IsNullOrEmpty (url.text)
-				&& url.text.ToLower ().Contains ("not found"))) {
-			Debug.Log ("! ! ! ! ! ! ! " + fileName + " can't load error=" + url.error + " text=" + url.text);
+		if (!string.IsNullOrEmpty (www.error)
+			|| (!string.IsNullOrEmpty (www.text)
+				&& www.text.ToLower ().Contains ("not found"))) {
+			Debug.Log ("! ! ! ! ! ! ! " + fileName + " can't load error=" + www.error + " text=" + www.text);
 		} else {
-			loadedClip = url.GetAudioClip(true, true, type);
+			loadedClip = www.GetAudioClip(true, true, type);
 		}
 
         ieLoad = null;

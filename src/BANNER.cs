@@ -410,7 +410,7 @@ public class BANNER : ObjBase {
 
 	public bool videoRequested = false;
 
-	protected bool cb = false;
+	protected bool initialized = false;
 	
 	protected float bannerW = 0f;
 	protected float bannerH = 0f;

@@ -25,7 +25,7 @@ public class BannerAdmob : BANNER {
 	private UnityEvent onInterstitialComplete = null;
 
     public override void init(string app_id, string banner_id, string interstitial_id, AlignType align) {
-        if (cb) {
+        if (initialized) {
             return;
         }
         OutDebug("ad-ad-ad-ad-ad BannerAdmobAndroid.init --- AdMob BANNER INIT: app_id=" + app_id + " banner_id=" + banner_id + " interstitial=" + interstitial_id);
@@ -60,7 +60,7 @@ public class BannerAdmob : BANNER {
             requestInterstitial();
 		}
 		
-        cb = true;
+        initialized = true;
 		
 
 	}
