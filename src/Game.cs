@@ -776,7 +776,7 @@ public class Game : MonoBehaviour
     protected float simpleRate(int failsMax)
     {   if(currLevel!=null) {
             int fails=ACCOUNT.GetFailsInRow(currLevel.id);
-            return Mathf.Min(1, (float)fails/(float)failsMax);
+            return Mathf.Min(1, (float)fails/failsMax);
         }
         return 0;
     }

@@ -191,18 +191,18 @@ public class GameAssemble : Game
         // rollRange.x 100 and rollTimes 3, max_dist is 300, and curr_dist 150 gives
         // floor(4*150/300) = 2. Min keeps it at the last frame once the distance passes max_dist.
         int new_ball_roll_index = Mathf.Min(ball.rolls.Count - 1, Mathf.FloorToInt((ball.rolls.Count-1) * curr_dist / max_dist));
-        float dx = ball.rolls[0].transform.localPosition.x;
+        float new_x = ball.rolls[0].transform.localPosition.x;
         // The ball's x is clamped to the range -rollRange.x to +rollRange.x. Swiping further at an
         // edge still adds to curr_dist but no longer moves the ball.
-        dx = Mathf.Max(-ball.rollRange.x, Mathf.Min(ball.rollRange.x, dx + diff.x));
+        new_x = Mathf.Max(-ball.rollRange.x, Mathf.Min(ball.rollRange.x, new_x + diff.x));
         // The angle comes from the clamped movement, so the ball stops turning when it is held at
         // an edge.
-        roll_angle = (dx - ball.rolls[0].transform.localPosition.x) * ball.rollRate;
+        roll_angle = (new_x - ball.rolls[0].transform.localPosition.x) * ball.rollRate;
         for (int i = 0; i < ball.rolls.Count; i++)
         {
           GameObject roll = ball.rolls[i];
           Vector3 pos = roll.transform.localPosition;
-          pos.x = dx;
+          pos.x = new_x;
           roll.transform.localPosition = pos;
           roll.transform.Rotate(Vector3.back, roll_angle);
         }
@@ -401,8 +401,7 @@ public class GameAssemble : Game
 			}
 		}
 
-		System.Collections.IEnumerator ie = IEEnableItems(assMenu, true);
-		StartCoroutine(ie);
+		StartCoroutine(IEEnableItems(assMenu, true));
 	}
 
 	System.Collections.IEnumerator IEEnableItems(Animator menu, bool enabled)
@@ -692,7 +691,7 @@ public class GameAssemble : Game
   {
     // A copy is worn on the figure. The menu original is shrunk to zero and its drag disabled, so
     // it stays in the menu, hidden.
-    GameObject _item = (GameObject)GameObject.Instantiate(dressItem.gameObject);
+    GameObject _item = GameObject.Instantiate(dressItem.gameObject);
     _item.transform.SetParent(slot.transform.parent);
     _item.transform.localPosition = slot.transform.localPosition;
     _item.transform.localScale = slot.transform.localScale;
@@ -735,27 +734,27 @@ public class GameAssemble : Game
       items.AddRange(disabled_items);
     if (items != null)
     {
-	    foreach (GameAssemble_AssembleItem _slot in items)
+	    foreach (GameAssemble_AssembleItem menuItem in items)
 	    {
 	      // Every earlier wearer, and every menu item whose item component is disabled, is
 	      // returned to the menu except the one being inserted. With goToBack set it travels back;
 	      // otherwise it reappears at its base position by scaling up from zero.
-	      if (_slot.name != dressItem.name)
+	      if (menuItem.name != dressItem.name)
 	      {
-	        ObjectDrag slot_drag = _slot.GetComponent<ObjectDrag>();
-	        if (slot_drag != null)
+	        ObjectDrag menuItemDrag = menuItem.GetComponent<ObjectDrag>();
+	        if (menuItemDrag != null)
 	        {
-	          slot_drag.enabled = true;
-	          slot_drag.transform.position = slot.transform.position;
+	          menuItemDrag.enabled = true;
+	          menuItemDrag.transform.position = slot.transform.position;
 	          if (goToBack)
 	          {
-	            slot_drag.goToBasePosition();
+	            menuItemDrag.goToBasePosition();
 	          }
 	          else
 	          {
-	            slot_drag.transform.localPosition = slot_drag.getBasePosition();
-	            slot_drag.transform.localScale = Vector3.zero;
-	            iTween.ScaleTo(slot_drag.gameObject, slot_drag.GetBaseScale(), 0.5f);
+	            menuItemDrag.transform.localPosition = menuItemDrag.getBasePosition();
+	            menuItemDrag.transform.localScale = Vector3.zero;
+	            iTween.ScaleTo(menuItemDrag.gameObject, menuItemDrag.GetBaseScale(), 0.5f);
 	          }
 	        }
 	      }
@@ -870,15 +869,15 @@ public class GameAssemble : Game
 
   private void RestoreAssemble()
   {
-    RecordAssemble assemble = LoadAssemble(fileName);
-    if (assemble != null)
+    RecordAssemble saved = LoadAssemble(fileName);
+    if (saved != null)
     {
       // Every mode is checked against the saved record. Modes with no stored item find no object
       // and are skipped.
       foreach (AssembleItem mode in (AssembleItem[])Enum.GetValues(typeof(AssembleItem)))
       {
         string modeKey = mode.ToString();
-        string itemName = assemble.GetItem(modeKey);
+        string itemName = saved.GetItem(modeKey);
         GameObject item = GetDressItem(itemName);
         if (item != null)
         {
