@@ -47,13 +47,13 @@ public class GameHiddenObjects : Game
         }
 
         // hide another
-        foreach(var target in itemsList)
+        foreach(var item in itemsList)
         {
             // Unused items have their target hidden and tap collider disabled.
-            if (!items.Contains(target))
+            if (!items.Contains(item))
             {
-                target.target.SetActive(false);
-                var collider = target.item.GetComponent<Collider>();
+                item.target.SetActive(false);
+                var collider = item.item.GetComponent<Collider>();
                 if(collider != null)
                 {
                     collider.enabled = false;

@@ -95,7 +95,7 @@ public class GameRollDown : Game {
 
 	GameObject CreateSeg(Vector3 pos_local, bool last = false)
 	{
-		GameObject obj = last ? segLast : GameObject.Instantiate(segsProtos[rndSegs.GetRandom()]) as GameObject;
+		GameObject obj = last ? segLast : GameObject.Instantiate(segsProtos[rndSegs.GetRandom()]);
 		obj.SetActive(true);
 		obj.transform.SetParent(segsProtos[0].transform.parent);
 		obj.transform.localScale = Vector3.one;
@@ -242,7 +242,7 @@ public class GameRollDown : Game {
 					{
 						if(helper == null)
 						{
-							helper = GameObject.Instantiate(obstacleHelper) as GameObject;
+							helper = GameObject.Instantiate(obstacleHelper);
 							helper.transform.localPosition = Vector3.zero;
 						}
 
