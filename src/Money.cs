@@ -10,11 +10,11 @@ public class Money {
     /// Returns a new Money; neither operand is changed.
     /// </summary>
     public Money Add(Money money) {
-        var x = new Money();
-        x.ingame = this.ingame + money.ingame;
-        x.real = this.real + money.real;
-        x.special = this.special + money.special;
-        return x;
+        var sum = new Money();
+        sum.ingame = this.ingame + money.ingame;
+        sum.real = this.real + money.real;
+        sum.special = this.special + money.special;
+        return sum;
     }
 
     /// <summary>
@@ -22,8 +22,8 @@ public class Money {
     /// 9.9999e10.
     /// </summary>
     public bool More(Money money) {
-        var val1 = (float)this.real * 100000000000f + (float)this.special * 1000000f + (float)this.ingame;
-        var val2 = (float)money.real * 100000000000f + (float)money.special* 1000000f + (float)money.ingame;
+        var val1 = this.real * 100000000000f + this.special * 1000000f + this.ingame;
+        var val2 = money.real * 100000000000f + money.special* 1000000f + money.ingame;
         return val1 > val2;
     }
 

@@ -80,7 +80,7 @@ public class MovieManager : MonoBehaviour {
             }
             // E.g. 3 stored of 12 listed gives 0.25; a url listed twice counts once, an empty one
             // not at all.
-            return (float)loaded_urls.Count / (float)urls.Where(u => !string.IsNullOrEmpty(u)).Distinct().Count();
+            return (float)loaded_urls.Count / urls.Where(u => !string.IsNullOrEmpty(u)).Distinct().Count();
         }
         return 0;
     }

@@ -48,7 +48,7 @@ public class Node  {
     /// Shared call counter for the recursive walks; each public entry resets it and a walk stops
     /// after 1000 calls.
     /// </summary>
-    static private float zzz = 0;
+    static private float walkCalls = 0;
 
     /// <summary>
     /// When nodes is null the given array is stored as is, not copied. Otherwise entries are
@@ -81,7 +81,7 @@ public class Node  {
     }
 
     public Node findNode(Vector3 point) {
-        zzz = 0;
+        walkCalls = 0;
         return findNode(this, point);
     }
 
@@ -90,8 +90,8 @@ public class Node  {
     /// is returned, or null.
     /// </summary>
     static private Node findNode(Node enterNode, Vector3 point, Node passedNodes) {
-        zzz++;
-        if (zzz > 1000) {
+        walkCalls++;
+        if (walkCalls > 1000) {
             Debug.LogError("Node: overcycling!");
             return null;
         }
@@ -118,7 +118,7 @@ public class Node  {
     }
 
     static public Node findNode(Node enterNode, Vector3 point) {
-        zzz = 0;
+        walkCalls = 0;
         return findNode(enterNode, point, null);
     }
 
@@ -156,12 +156,12 @@ public class Node  {
 
         if (list.Count > 0) {
             for (int i = 0; i < list.Count; i++) {
-                Vector3[] arrayI = (Vector3[])list[i];
-                if (arrayI != null) {
-                    Vector3[] arrayR = result;
-                    result = new Vector3[result.Length + arrayI.Length];
-                    arrayR.CopyTo(result, 0);
-                    arrayI.CopyTo(result, arrayR.Length);
+                Vector3[] childLines = (Vector3[])list[i];
+                if (childLines != null) {
+                    Vector3[] oldResult = result;
+                    result = new Vector3[result.Length + childLines.Length];
+                    oldResult.CopyTo(result, 0);
+                    childLines.CopyTo(result, oldResult.Length);
                 }
             }
         }
@@ -174,7 +174,7 @@ public class Node  {
     }
 
     public Node[] findNodes(Vector3 point, float precision) {
-        zzz = 0;
+        walkCalls = 0;
         return findNodes(this, point, null, precision);
     }
 
@@ -196,8 +196,8 @@ public class Node  {
     /// Does not search past a match; matches from all branches are joined in neighbour order.
     /// </summary>
     static private Node[] findNodes(Node enterNode, Vector3 point, Node passedNodes, float precision) {
-        zzz++;
-        if (zzz > 1000) {
+        walkCalls++;
+        if (walkCalls > 1000) {
             Debug.LogError("Node: overcycling!");
             return null;
         }
@@ -220,10 +220,10 @@ public class Node  {
                 var newArray = findNodes(childNode, point, passedNodes, precision);
                 if (newArray != null) {
                     if (resultNode != null) {
-                        var array = resultNode;
-                        resultNode = new Node[array.Length + newArray.Length];
-                        array.CopyTo(resultNode, 0);
-                        newArray.CopyTo(resultNode, array.Length);
+                        var oldResult = resultNode;
+                        resultNode = new Node[oldResult.Length + newArray.Length];
+                        oldResult.CopyTo(resultNode, 0);
+                        newArray.CopyTo(resultNode, oldResult.Length);
                     } else {
                         resultNode = newArray;
                     }
@@ -238,7 +238,7 @@ public class Node  {
     }
 
     static public Node[] findNodes(Node enterNode, Vector3 point) {
-        zzz = 0;
+        walkCalls = 0;
         return findNodes(enterNode, point, null);
     }
 
@@ -247,7 +247,7 @@ public class Node  {
     }
 
     static public Node[] GetNodeList(Node enterNode) {
-        zzz = 0;
+        walkCalls = 0;
         return GetNodeList(enterNode, null);
     }
 
@@ -256,8 +256,8 @@ public class Node  {
     /// left out.
     /// </summary>
     static private Node[] GetNodeList(Node enterNode, Node passedNodes) {
-        zzz++;
-        if (zzz > 1000) {
+        walkCalls++;
+        if (walkCalls > 1000) {
             Debug.LogError("Node: overcycling!");
             return null;
         }
@@ -277,10 +277,10 @@ public class Node  {
                 var newArray = GetNodeList(childNode, passedNodes);
                 if (newArray != null) {
                     if (resultNode != null) {
-                        var array = resultNode;
-                        resultNode = new Node[array.Length + newArray.Length];
-                        array.CopyTo(resultNode, 0);
-                        newArray.CopyTo(resultNode, array.Length);
+                        var oldResult = resultNode;
+                        resultNode = new Node[oldResult.Length + newArray.Length];
+                        oldResult.CopyTo(resultNode, 0);
+                        newArray.CopyTo(resultNode, oldResult.Length);
                     } else {
                         resultNode = newArray;
                     }
@@ -301,11 +301,11 @@ public class Node  {
         Node result = null;
 
         Node[] nodeList = nodes.getNodeList();
-        float maxDist = float.MaxValue;
+        float nearestDist = float.MaxValue;
         foreach (var node in nodeList) {
             float dist = (pos - node.point).magnitude;
-            if (dist < maxDist) {
-                maxDist = dist;
+            if (dist < nearestDist) {
+                nearestDist = dist;
                 result = node;
             }
         }
@@ -390,12 +390,12 @@ public class Node  {
         AddNode(nodeFrom, subDoneList);
         List<Node> result = new List<Node> { nodeFrom };
         if (nodeFrom != nodeTo) {
-            if (tmp > 1000) {
+            if (pathSteps > 1000) {
                 Debug.Log("OVERFLOW!");
                 return null;
             }
             if (nodeFrom.nodes != null) {
-                tmp++;
+                pathSteps++;
                 List<Node> min = null;
                 foreach (Node n in nodeFrom.nodes) {
                     if (!HasNode(n, subDoneList)) {
@@ -419,14 +419,14 @@ public class Node  {
         return result;
     }
 
-    static private int tmp;
+    static private int pathSteps;
     /// <summary>
     /// nodeFrom counts as visited, so a path never returns to the start.
     /// </summary>
     static public List<Node> GetPath(Node nodeFrom, Node nodeTo) {
         List<Node> doneList = new List<Node>();
         doneList.Add(nodeFrom);
-        tmp = 0;
+        pathSteps = 0;
         return GetPath(nodeFrom, nodeTo, doneList);
     }
 

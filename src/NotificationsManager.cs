@@ -16,14 +16,14 @@ public class NotificationsManager : MonoBehaviour {
     static private DateTime CorrectTime(DateTime date) {
         var result = date;
         for (int i = 0; i < daytimes_to_call.Count; i++) {
-            var situations = daytimes_to_call[i];
+            var dayTime = daytimes_to_call[i];
 
-            int hf = Mathf.FloorToInt(situations.timeFrom);
-            int mf = Mathf.FloorToInt((situations.timeFrom - hf) * 100);
+            int hf = Mathf.FloorToInt(dayTime.timeFrom);
+            int mf = Mathf.FloorToInt((dayTime.timeFrom - hf) * 100);
             int from = hf * 60 + mf;
 
-            int ht = Mathf.FloorToInt(situations.timeTo);
-            int mt = Mathf.FloorToInt((situations.timeTo - ht) * 100);
+            int ht = Mathf.FloorToInt(dayTime.timeTo);
+            int mt = Mathf.FloorToInt((dayTime.timeTo - ht) * 100);
             int to = ht * 60 + mt;
 
             int ch = date.Hour * 60 + date.Minute;
@@ -38,7 +38,7 @@ public class NotificationsManager : MonoBehaviour {
         // Seconds to 23:59 plus 60 lands on midnight, then the start is added: 22:15:30 becomes
         // 09:00:00 next day.
         TimeSpan deltaDay = (new DateTime(date.Year, date.Month, date.Day, 23, 59, 0) - date);
-        result = date.AddSeconds(deltaDay.TotalSeconds + h * 3600 + m * 60 + 60);
+        result = date.AddSeconds(deltaDay.TotalSeconds + h * Tools.hourSecs + m * Tools.minSecs + Tools.minSecs);
         return result;
     }
 

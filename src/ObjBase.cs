@@ -142,18 +142,18 @@ public class ObjBase : MonoBehaviour {
 		return null;
 	}
 
-	protected AudioSource cc;
+	protected AudioSource cachedAudioSource;
 
 	protected AudioSource GetAudioSource()
 	{
-		if (cc == null) {
-			cc = GetComponent<AudioSource> ();
+		if (cachedAudioSource == null) {
+			cachedAudioSource = GetComponent<AudioSource> ();
 		}
-		if (cc == null) {
-			cc = gameObject.AddComponent<AudioSource> ();
-			cc.playOnAwake = false;
+		if (cachedAudioSource == null) {
+			cachedAudioSource = gameObject.AddComponent<AudioSource> ();
+			cachedAudioSource.playOnAwake = false;
 		}
-		return cc;
+		return cachedAudioSource;
 	}
 
 	public bool IsAudioPlaying()
@@ -382,11 +382,11 @@ public class ObjBase : MonoBehaviour {
 	{
 		BoxCollider col = GetComponent<BoxCollider> ();
 		if (col != null) {
-			Vector3 vector = transform.position + col.center;
+			Vector3 center = transform.position + col.center;
 			// Checks only x and y against the box's half size around its center; z and the
 			// object's scale and rotation are ignored.
-			if (Mathf.Abs(pos.x - vector.x) <= col.size.x/2
-			   && Mathf.Abs(pos.y - vector.y) <= col.size.y/2) {
+			if (Mathf.Abs(pos.x - center.x) <= col.size.x/2
+			   && Mathf.Abs(pos.y - center.y) <= col.size.y/2) {
 				return true;
 			} else {
 				return false;

@@ -33,8 +33,8 @@ public class ObjectAnimatorOnMove : ObjBase {
 				Vector3 rateOffset = new Vector3(offset.x * rate.x, offset.y * rate.y, offset.z * rate.z);
 				// Speed is the rate-weighted sum of local displacement per second; motion along
 				// negative axes plays backwards and opposite axes can cancel.
-				float translate = (rateOffset.x + rateOffset.y + rateOffset.z) / timeoffset;
-				SetAnimationSpeed (anime, translate);
+				float speed = (rateOffset.x + rateOffset.y + rateOffset.z) / timeoffset;
+				SetAnimationSpeed (anime, speed);
 			}
 
 			// Reset every frame so the next speed uses only that frame's movement.

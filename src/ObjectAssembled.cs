@@ -14,8 +14,8 @@ public class ObjectAssembled : MonoBehaviour {
 			// Each place shows the item stored in the record under its mode name; an empty entry
 			// leaves the place untouched.
 			foreach (GameAssemble_AssembleItem p in places) {
-				string name = record.GetItem (p.mode.ToString());
-				Insert (name, p.gameObject);
+				string itemName = record.GetItem (p.mode.ToString());
+				Insert (itemName, p.gameObject);
 			}
 		}
 	}
