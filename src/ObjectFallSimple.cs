@@ -65,16 +65,16 @@ public class ObjectFallSimple : TouchObject {
 	private void move(){
 		Vector3 pPos = transform.position;
 		// Gravity grows linearly with time at 300 units/s per second, so falling speeds up.
-		float dTime = (Time.time-startTime)*300;
+		float fallSpeed = (Time.time-startTime)*300;
 
-		transform.position = new Vector3(pPos.x+(thisForce.x + thisSpeed.x)*Time.deltaTime, pPos.y+(thisForce.y + thisSpeed.y - dTime)*Time.deltaTime, pPos.z);
+		transform.position = new Vector3(pPos.x+(thisForce.x + thisSpeed.x)*Time.deltaTime, pPos.y+(thisForce.y + thisSpeed.y - fallSpeed)*Time.deltaTime, pPos.z);
 		
 		if(spin == ObjectExplosion.SpinType.ROTATE) transform.Rotate(new Vector3(0, 0, 1), thisSpin*Time.deltaTime);
 		if(spin == ObjectExplosion.SpinType.FOLLOW) {
 			Vector3 currPos = transform.position;
 			float a = Mathf.Atan2(currPos.y - pPos.y, currPos.x - pPos.x);
 			// Faces along the direction moved this frame.
-			transform.localRotation = Quaternion.AngleAxis(a*180/3.1415927f, new Vector3(0, 0, 1));
+			transform.localRotation = Quaternion.AngleAxis(a*180/Mathf.PI, new Vector3(0, 0, 1));
 		}
 	}
 
@@ -142,9 +142,9 @@ public class ObjectFallSimple : TouchObject {
 			force.z = transform.localPosition.z;
 			// In LandscapeLeft the tilt is turned 90 degrees so it matches the screen axes.
 			if(Input.deviceOrientation == DeviceOrientation.LandscapeLeft){
-				Vector2 force2 = force; 
-				force.x = -force2.y;
-				force.y = force2.x;
+				Vector2 tilt = force; 
+				force.x = -tilt.y;
+				force.y = tilt.x;
 			}
 		} else {
 			// Without accelerometer data, the force points straight down.

@@ -40,7 +40,7 @@ public class ObjectRotor: TouchObject
 		}
 
 		if (randomOnStart) {
-			lastA = (float)UnityEngine.Random.Range (0, 360);
+			lastA = UnityEngine.Random.Range (0, 360);
 		}
 		// With randomOnStart off, lastA is 0, so this turns nothing.
 		transform.Rotate (Vector3.forward, lastA);

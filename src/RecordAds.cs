@@ -58,24 +58,24 @@ public class RecordAdsData
 	/// </summary>
 	public new string ToString()
 	{
-		string text = "[";
+		string appIds = "[";
 		if (app_ids != null && app_ids.Count > 0)
 		{
 			for (int i = 0; i < app_ids.Count; i++)
 			{
 				if (i > 0)
 				{
-					text += ", ";
+					appIds += ", ";
 				}
-				text += app_ids[i];
+				appIds += app_ids[i];
 			}
 		}
-		text += "]";
-		string text2 = "{id_Android_app_id=" + id_Android_app_id + ", id_Android_banner=" + id_Android_banner + ", id_Android_interstitial=" + id_Android_interstitial;
-		text2 = text2 + ", id_iOS_app_id=" + id_iOS_app_id + ", id_iOS_banner=" + id_iOS_banner + ", id_iOS_interstitial=" + id_iOS_interstitial;
-		text2 = text2 + ", id_UnityAds_android=" + id_UnityAds_android + ", id_UnityAds_iOS=" + id_UnityAds_iOS;
-		text2 = text2 + ", ads_id=" + ads_id + ", app_ids=" + text + ", delay_mins=" + delay_mins + ", video_url=" + video_url + ", pic_url=" + pic_url + ", url_ios=" + goto_url_ios + ", url_android=" + goto_url_android;
-		return text2 + ", language=" + language + "}";
+		appIds += "]";
+		string result = "{id_Android_app_id=" + id_Android_app_id + ", id_Android_banner=" + id_Android_banner + ", id_Android_interstitial=" + id_Android_interstitial;
+		result = result + ", id_iOS_app_id=" + id_iOS_app_id + ", id_iOS_banner=" + id_iOS_banner + ", id_iOS_interstitial=" + id_iOS_interstitial;
+		result = result + ", id_UnityAds_android=" + id_UnityAds_android + ", id_UnityAds_iOS=" + id_UnityAds_iOS;
+		result = result + ", ads_id=" + ads_id + ", app_ids=" + appIds + ", delay_mins=" + delay_mins + ", video_url=" + video_url + ", pic_url=" + pic_url + ", url_ios=" + goto_url_ios + ", url_android=" + goto_url_android;
+		return result + ", language=" + language + "}";
 	}
 }
 
