@@ -25,19 +25,19 @@ public class SFX : ObjBase
 	public void Activate()
 	{
 		// The default of 0.5 s is the fade time when there is no Animation component.
-		float num = 0.5f;
+		float fadeTime = 0.5f;
 		// Alpha is reset first so repeated activations restart from fully visible.
 		SetAlpha(1f);
-		Animation component = getAnime();
-		if (component != null)
+		Animation anime = getAnime();
+		if (anime != null)
 		{
-			num = component.clip.length;
-			component[component.clip.name].time = 0f;
-			component.Play();
+			fadeTime = anime.clip.length;
+			anime[anime.clip.name].time = 0f;
+			anime.Play();
 		}
 		if (fade)
 		{
-			iTween.FadeTo(base.gameObject, iTween.Hash("alpha", 0, "time", num, "easetype", fadeEaseType));
+			iTween.FadeTo(base.gameObject, iTween.Hash("alpha", 0, "time", fadeTime, "easetype", fadeEaseType));
 		}
 		playAudio(onActivateAudio);
 	}

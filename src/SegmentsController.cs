@@ -83,29 +83,29 @@ public class SegmentsController : MonoBehaviour
 			{
 				// Positions start one step past posFrom, so the edge segment itself is not
 				// duplicated.
-				Vector3 vector = posFrom + (float)(i + 1) * step;
+				Vector3 pos = posFrom + (i + 1) * step;
 				// Offset from the start, in world units, decides whether this slot is the first or
 				// the last segment.
-				Vector2 normalized = segs[0].transform.parent.TransformVector(vector - segStartPos);
-				GameObject gameObject = null;
+				Vector2 offset = segs[0].transform.parent.TransformVector(pos - segStartPos);
+				GameObject fixedSeg = null;
 				// Slots closer than one shift to the start get segFirst back instead of a new
 				// clone.
-				if (normalized.magnitude < segsShift.magnitude)
+				if (offset.magnitude < segsShift.magnitude)
 				{
-					gameObject = segFirst;
+					fixedSeg = segFirst;
 				}
-				else if (normalized.normalized == segsShift.normalized && normalized.magnitude >= distance && normalized.magnitude < distance + step.magnitude)
+				else if (offset.normalized == segsShift.normalized && offset.magnitude >= distance && offset.magnitude < distance + step.magnitude)
 				{
 					// segLast is placed once the offset along the shift direction reaches
 					// distance; with distance -1 any slot in that direction qualifies.
-					gameObject = segLast;
+					fixedSeg = segLast;
 				}
-				segs.Add(CreateSeg(vector, gameObject));
+				segs.Add(CreateSeg(pos, fixedSeg));
 				// Placing either fixed segment stops this batch; only segLast marks the strip as
 				// complete.
-				if (gameObject != null)
+				if (fixedSeg != null)
 				{
-					if (gameObject == segLast)
+					if (fixedSeg == segLast)
 					{
 						return true;
 					}
@@ -119,82 +119,78 @@ public class SegmentsController : MonoBehaviour
 	private void UpdateSegs()
 	{
 		// Screen size converted into the parent's local space to size the visible window.
-		Vector3 inNormal = segs[0].transform.parent.InverseTransformVector(new Vector3(Screen.width, Screen.height));
-		Vector3 vector = segs[0].transform.parent.InverseTransformPoint(viewport.transform.position);
-		Vector3 lhs = new Vector3(float.MinValue, float.MinValue, 0f);
-		Vector3 rhs = new Vector3(float.MaxValue, float.MaxValue, 0f);
-		float num = Mathf.Abs(segsShift.x);
-		float num2 = Mathf.Abs(segsShift.y);
-		List<GameObject> list = new List<GameObject>();
+		Vector3 screenSize = segs[0].transform.parent.InverseTransformVector(new Vector3(Screen.width, Screen.height));
+		Vector3 viewportPos = segs[0].transform.parent.InverseTransformPoint(viewport.transform.position);
+		Vector3 frontPos = new Vector3(float.MinValue, float.MinValue, 0f);
+		Vector3 backPos = new Vector3(float.MaxValue, float.MaxValue, 0f);
+		float shiftX = Mathf.Abs(segsShift.x);
+		float shiftY = Mathf.Abs(segsShift.y);
+		List<GameObject> farSegs = new List<GameObject>();
 		foreach (GameObject seg in segs)
 		{
 			Vector3 localPosition = seg.transform.localPosition;
 			// Segments more than two shifts beyond any screen edge are queued for removal.
-			if (localPosition.x < vector.x - inNormal.x / 2f - num * 2f || localPosition.x > vector.x + inNormal.x / 2f + num * 2f || localPosition.y < vector.y - inNormal.y / 2f - num2 * 2f || localPosition.y > vector.y + inNormal.y / 2f + num2 * 2f)
+			if (localPosition.x < viewportPos.x - screenSize.x / 2f - shiftX * 2f || localPosition.x > viewportPos.x + screenSize.x / 2f + shiftX * 2f || localPosition.y < viewportPos.y - screenSize.y / 2f - shiftY * 2f || localPosition.y > viewportPos.y + screenSize.y / 2f + shiftY * 2f)
 			{
-				list.Add(seg);
+				farSegs.Add(seg);
 			}
 			else
 			{
-				// lhs and rhs track the furthest kept segment forward and backward.
-				if (localPosition.x > lhs.x || localPosition.y > lhs.y)
+				// frontPos and backPos track the furthest kept segment forward and backward.
+				if (localPosition.x > frontPos.x || localPosition.y > frontPos.y)
 				{
-					lhs = localPosition;
+					frontPos = localPosition;
 				}
-				if (localPosition.x < rhs.x || localPosition.y < rhs.y)
+				if (localPosition.x < backPos.x || localPosition.y < backPos.y)
 				{
-					rhs = localPosition;
+					backPos = localPosition;
 				}
 			}
 		}
-		if (list.Count > 0)
+		if (farSegs.Count > 0)
 		{
-			foreach (GameObject item in list)
+			foreach (GameObject farSeg in farSegs)
 			{
 				// First and last segments are never destroyed, so they can be reused when scrolled
 				// back.
-				if (item != segLast && item != segFirst)
+				if (farSeg != segLast && farSeg != segFirst)
 				{
-					segs.Remove(item);
-					Object.Destroy(item);
+					segs.Remove(farSeg);
+					Object.Destroy(farSeg);
 				}
 			}
 		}
-		int num3 = 0;
-		int num4 = 0;
-		float num5 = float.MaxValue;
-		float num6 = float.MinValue;
-		float num7 = float.MaxValue;
-		float num8 = float.MinValue;
+		int countForward = 0;
+		int countBackward = 0;
 		// Edges of the window padded by one shift; gaps between them and the outermost segment are
 		// filled.
-		num5 = vector.x + inNormal.x / 2f + num;
-		num6 = vector.x - inNormal.x / 2f - num;
-		num7 = vector.y + inNormal.y / 2f + num2;
-		num8 = vector.y - inNormal.y / 2f - num2;
-		// The num > 0 check guards against division by zero when the shift has no x part.
-		if (num5 > lhs.x && num > 0f)
+		float edgeRight = viewportPos.x + screenSize.x / 2f + shiftX;
+		float edgeLeft = viewportPos.x - screenSize.x / 2f - shiftX;
+		float edgeTop = viewportPos.y + screenSize.y / 2f + shiftY;
+		float edgeBottom = viewportPos.y - screenSize.y / 2f - shiftY;
+		// The shiftX > 0 check guards against division by zero when the shift has no x part.
+		if (edgeRight > frontPos.x && shiftX > 0f)
 		{
-			// For example, an edge 2500 past lhs with a 1024 shift needs ceil(2.44) = 3 new
+			// For example, an edge 2500 past frontPos with a 1024 shift needs ceil(2.44) = 3 new
 			// segments.
-			num3 = Mathf.CeilToInt((num5 - lhs.x) / num);
+			countForward = Mathf.CeilToInt((edgeRight - frontPos.x) / shiftX);
 		}
-		else if (num7 > lhs.y && num2 > 0f)
+		else if (edgeTop > frontPos.y && shiftY > 0f)
 		{
-			num3 = Mathf.CeilToInt((num7 - lhs.y) / num2);
+			countForward = Mathf.CeilToInt((edgeTop - frontPos.y) / shiftY);
 		}
-		if (num6 < rhs.x && num > 0f)
+		if (edgeLeft < backPos.x && shiftX > 0f)
 		{
-			num4 = Mathf.CeilToInt(Mathf.Abs(num6 - rhs.x) / num);
+			countBackward = Mathf.CeilToInt(Mathf.Abs(edgeLeft - backPos.x) / shiftX);
 		}
-		else if (num8 < rhs.y && num2 > 0f)
+		else if (edgeBottom < backPos.y && shiftY > 0f)
 		{
-			num4 = Mathf.CeilToInt(Mathf.Abs(num8 - rhs.y) / num2);
+			countBackward = Mathf.CeilToInt(Mathf.Abs(edgeBottom - backPos.y) / shiftY);
 		}
-		bool flag = AddSegs(num3, lhs, new Vector3(num, num2, 0f));
-		bool flag2 = AddSegs(num4, rhs, new Vector3(0f - num, 0f - num2, 0f));
+		bool lastAddedForward = AddSegs(countForward, frontPos, new Vector3(shiftX, shiftY, 0f));
+		bool lastAddedBackward = AddSegs(countBackward, backPos, new Vector3(-shiftX, -shiftY, 0f));
 		// Complete once either direction has placed segLast, and stays so.
-		segs_complete = segs_complete || flag2 || flag;
+		segs_complete = segs_complete || lastAddedBackward || lastAddedForward;
 	}
 
 	private void Update()

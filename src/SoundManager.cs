@@ -127,12 +127,12 @@ public class SoundManager : ObjBase
 	{
 		if (!muteManager)
 		{
-			string text = null;
+			string clipName = null;
 			if (clip != null)
 			{
-				text = clip.name;
+				clipName = clip.name;
 				// The same clip already playing or queued is not restarted.
-				if ((GetComponent<AudioSource>() != null && audioSource.clip == null) || (audioSource.clip.name != text || (newClip != null && newClip.name != text)))
+				if ((GetComponent<AudioSource>() != null && audioSource.clip == null) || (audioSource.clip.name != clipName || (newClip != null && newClip.name != clipName)))
 				{
 					newClip = clip;
 				}
@@ -162,7 +162,7 @@ public class SoundManager : ObjBase
 	public void setVolume(float volume)
 	{
 		maxVolume = volume;
-		if ((bool)audioSource)
+		if (audioSource)
 		{
 			audioSource.volume = volume;
 		}
@@ -170,7 +170,7 @@ public class SoundManager : ObjBase
 
 	public float GetVolume()
 	{
-		if ((bool)audioSource)
+		if (audioSource)
 		{
 			return audioSource.volume;
 		}

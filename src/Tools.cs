@@ -34,11 +34,11 @@ public class Tools
 			secs = RecordLocalization.getStringLoc( "secs" ).getString();
 		}
 		
-		if( timeSec > 3600 ){
-			if( timeSec > 86400 ){
-				int d = Mathf.FloorToInt( timeSec / 86400f );
+		if( timeSec > hourSecs ){
+			if( timeSec > daySecs ){
+				int d = Mathf.FloorToInt( timeSec / daySecs );
 				// Hours left after whole days, e.g. 90000 s gives d = 1 and h = 25 - 24 = 1.
-				int h = Mathf.FloorToInt( timeSec/3600 - d*24 );
+				int h = Mathf.FloorToInt( timeSec/hourSecs - d*24 );
 				
 				if( longLabels ){
 					// Long labels pick a plural form from the last digit: 0 or 5-9 use form 3, 2-4
@@ -63,9 +63,9 @@ public class Tools
 				strBuild.Append( h.ToString() );
 				strBuild.Append( hours );
 			} else {
-				int h = Mathf.FloorToInt( timeSec/3600 );
+				int h = Mathf.FloorToInt( timeSec/hourSecs );
 				// Minutes left after whole hours, e.g. 5400 s gives h = 1 and m = 90 - 60 = 30.
-				int m = Mathf.FloorToInt( timeSec/60 - h*60 );
+				int m = Mathf.FloorToInt( timeSec/minSecs - h*60 );
 				
 				if( longLabels ){
 					int dh = h%100 > 10 && h%100 < 15 ? 0 : h%10;
@@ -82,7 +82,7 @@ public class Tools
 				strBuild.Append( m.ToString() );
 				strBuild.Append( mins );
 			}
-		} else if( timeSec > 60 ){
+		} else if( timeSec > minSecs ){
 			// Seconds round up before the minutes are taken, so 119.5 s is shown as "02:00".
 			int t = Mathf.CeilToInt( timeSec );
 			int m = t/minSecs;
@@ -110,10 +110,10 @@ public class Tools
 	/// whole text is in part1 and part2 is null, so callers must handle a null part2.
 	/// </summary>
 	public static void SecondsToString( float timeSec, out string part1, out string part2 ){
-		if( timeSec > 3600 ){
-			if( timeSec > 86400 ){
-				int d = Mathf.FloorToInt( timeSec / 86400f );
-				int h = Mathf.FloorToInt( timeSec/3600 - d*24 );
+		if( timeSec > hourSecs ){
+			if( timeSec > daySecs ){
+				int d = Mathf.FloorToInt( timeSec / daySecs );
+				int h = Mathf.FloorToInt( timeSec/hourSecs - d*24 );
 				
 				string days = RecordLocalization.getStringLoc( "days" ).getString();
 				string hours = RecordLocalization.getStringLoc( "hours_short" ).getString();
@@ -131,13 +131,13 @@ public class Tools
 				part1 = strBuild.ToString();
 				part2 = null;
 			} else {
-				int h = Mathf.FloorToInt( timeSec/3600 );
-				int m = Mathf.FloorToInt( timeSec/60 - h*60 );
+				int h = Mathf.FloorToInt( timeSec/hourSecs );
+				int m = Mathf.FloorToInt( timeSec/minSecs - h*60 );
 				
 				part1 = h.ToString();
 				part2 = m.ToString("00");
 			}
-		} else if( timeSec > 60 ){
+		} else if( timeSec > minSecs ){
 			int t = Mathf.CeilToInt( timeSec );
 			int m = t/minSecs;
 			int s = t - m*minSecs;

@@ -26,14 +26,14 @@ public class TouchObjectSimulator : MonoBehaviour
 		{
 			return;
 		}
-		TouchObject component = GetComponent<TouchObject>();
+		TouchObject touchObject = GetComponent<TouchObject>();
 		if (touchType == TouchType.TOUCH)
 		{
-			component.OnTouchEvent.Invoke();
+			touchObject.OnTouchEvent.Invoke();
 		}
 		else
 		{
-			component.OnTapEvent.Invoke();
+			touchObject.OnTapEvent.Invoke();
 		}
 	}
 

@@ -31,7 +31,7 @@ public class XMLStoreClass
 				xmlSerializer.Serialize(textWriter, source);
 				// Rewind so Deserialize reads from the start of what was just written.
 				stream.Seek(0L, SeekOrigin.Begin);
-				T result = (T)((object)xmlSerializer.Deserialize(stream));
+				T result = (T)xmlSerializer.Deserialize(stream);
 				textWriter.Close();
 				stream.Close();
 				return result;
@@ -214,10 +214,10 @@ public class XMLStoreClass
 	protected static object LoadFromResources(Type type, string fileName)
 	{
 		object result = null;
-		string[] array = fileName.Split('.');
-		if (array != null && array.Length > 1)
+		string[] nameParts = fileName.Split('.');
+		if (nameParts != null && nameParts.Length > 1)
 		{
-			fileName = array[0];
+			fileName = nameParts[0];
 		}
 		PUBLIC.OutDebug("+-+-+-+-+-+-+ start loading from resources: " + fileName);
 		TextAsset textAsset = Resources.Load("xml/" + fileName) as TextAsset;
